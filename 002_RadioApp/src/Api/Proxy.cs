@@ -10,7 +10,7 @@ using MvvmCross.Plugins.Location;
 using Radio.App.Model;
 using Radio.App;
 using Model = Radio.App.Model;
-namespace Api
+namespace Radio.App.Api
 {
 	/// <summary>
 	/// Static entry point for the station's web service. Each method builds a request body and

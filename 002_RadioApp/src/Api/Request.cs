@@ -14,7 +14,7 @@ using MvvmCross.Platform;
 using Radio.App.Plugins.Network;
 using Radio.App.Plugins.Analytics;
 
-namespace Api
+namespace Radio.App.Api
 {
     /// <summary>
     /// Static HTTP helper for the backend. Cancellation and missing connectivity end a call with

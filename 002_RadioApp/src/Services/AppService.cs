@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Radio.App.Api;
-using Radio.App.Api.Proxy;
 using Radio.App.Model;
 using System.Xml.Linq;
 

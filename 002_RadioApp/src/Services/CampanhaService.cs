@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Radio.App.Api;
-using Radio.App.Api.Proxy;
-using Radio.App.Extensions;
 using Radio.App.Model;
 
 namespace Radio.App.Services

@@ -1,9 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Radio.App.Api;
-using Radio.App.Api.Proxy;
 using Radio.App.Model;
-using Radio.App.Utils;
 
 namespace Radio.App.Services
 {

@@ -1,4 +1,3 @@
-using Radio.App.Extensions;
 using Acr.Settings;
 using MvvmCross.Platform;
 using System;

@@ -181,7 +181,7 @@ namespace Radio.App.ViewModels
 					ExibirPainelDispensavel(TextoMensagem, "ok");
 				}
 			}
-			catch (Exception e)
+			catch (System.Exception e)
 			{
 				Mvx.Resolve<IAnalyticsService>().SendException("CADASTRO-VIEW-EXECUTAR-SALVAR", e);
 				ExibirMensagemAmigavelErroNoApp();
@@ -342,7 +342,7 @@ namespace Radio.App.ViewModels
 					ProgressoVisivel = false;
 				}
 			}
-			catch (Exception e)
+			catch (System.Exception e)
 			{
 				Mvx.Resolve<IAnalyticsService>().SendException("CADASTRO-VIEW-VALIDAR-CEP", e);
 				ExibirMensagemAmigavelErroNoApp();

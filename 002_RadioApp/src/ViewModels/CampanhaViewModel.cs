@@ -95,7 +95,7 @@ namespace Radio.App.ViewModels
                     }
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Mvx.Resolve<IAnalyticsService>().SendException("CAMPANHA-VIEW-START", ex);			
                 throw;
@@ -133,7 +133,7 @@ namespace Radio.App.ViewModels
                     ExibirPainelDispensavel("Selecione uma notificação para continuar.");
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Mvx.Resolve<IAnalyticsService>().SendException("CAMPANHA-VIEW-EXECUTAR-VER-CAMPANHA", ex);			
                 ExibirMensagemAmigavelErroNoApp();

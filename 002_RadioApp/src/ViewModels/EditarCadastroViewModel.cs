@@ -92,7 +92,7 @@ namespace Radio.App.ViewModels
                     ExibirPainelDispensavel(TextoMensagem);
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Mvx.Resolve<IAnalyticsService>().SendException("EDITAR-CADASTRO-VIEW-EXECUTAR-SALVAR", ex);
 			

@@ -2,7 +2,6 @@ using Acr.Settings;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.Location;
-using Radio.App.Dao;
 using Radio.App.Exception;
 using Radio.App.Model;
 using Radio.App.Plugins.Analytics;
@@ -100,7 +99,7 @@ namespace Radio.App.ViewModels
 					await ExecutarSemAvaliar ();
 				}
 			} else if (!string.IsNullOrEmpty (AppInitializer.Args)) {
-				ShowViewModel<LandingViewModel> (new { notifyKey = AppInitializer.Args });
+				ShowViewModel<LandingViewModel> (new { parametro = AppInitializer.Args });
 			} else {
 				ShowViewModel<MainViewModel> ();
 			}
@@ -244,7 +243,7 @@ namespace Radio.App.ViewModels
 			ShowViewModel<MainViewModel> ();
 
 			if (!string.IsNullOrEmpty (AppInitializer.Args)) {
-				ShowViewModel<LandingViewModel> (new { notifyKey = AppInitializer.Args });
+				ShowViewModel<LandingViewModel> (new { parametro = AppInitializer.Args });
 			}
 			_init = true;
 		}

@@ -57,7 +57,7 @@ namespace Radio.App.ViewModels
                     }
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Mvx.Resolve<IAnalyticsService>().SendException("LANDING-VIEW-INIT", ex);
 

@@ -2,12 +2,10 @@ using Acr.Settings;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using Newtonsoft.Json;
-using Radio.App.Dao;
 using Radio.App.Model;
 using Radio.App.Plugins.Analytics;
 using Radio.App.Plugins.Social;
 using Radio.App.Services;
-using Radio.App.Storage;
 using System;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
@@ -210,9 +208,9 @@ namespace Radio.App.ViewModels
 			Mvx.Resolve<IFacebookService> ().IniciarAutenticao (uivc);
 		}
 
-		public void Init (MenuItem destino)
+		public void Init (MenuItem menuItem)
 		{
-			Destino = destino;
+			Destino = menuItem;
 		}
 
 		public override void Start ()

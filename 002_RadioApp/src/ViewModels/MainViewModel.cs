@@ -1,6 +1,5 @@
 using Acr.Settings;
 using MvvmCross.Platform;
-using Radio.App.Extensions;
 using Radio.App.Model;
 using Radio.App.Plugins.Analytics;
 using Radio.App.Plugins.Media;
@@ -420,7 +419,7 @@ namespace Radio.App.ViewModels
 			// the initial menu item, and the rating panel stays closed.
 			if (!Sessao.EstaAutenticado)
 			{
-				ShowViewModel<LoginViewModel>(new { FromMenu = MenuItem.Inicial });
+				ShowViewModel<LoginViewModel>(new { menuItem = MenuItem.Inicial });
 				return;
 			}			
 			PainelAvaliarMusicaVisivel = true;

@@ -171,7 +171,7 @@ namespace Radio.App.ViewModels
 				{
 					// Shown when the device has no usable mail setup, so the tap is never silently
 					// ignored.
-					this.ExibirPainelDispensavel("Você não pode enviar emails. Verifique se o serviço está configurado e ativo.", bttn1: "ok");
+					this.ExibirPainelDispensavel("Você não pode enviar emails. Verifique se o serviço está configurado e ativo.", textoCancelar: "ok");
 				}
 			}
         }

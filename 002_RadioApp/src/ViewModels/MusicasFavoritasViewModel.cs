@@ -150,10 +150,10 @@ namespace Radio.App.ViewModels
                 }
                 else
                 {
-                    this.ExibirPainelDispensavel(resposta.Mensagem.Texto, bttn1: "ok");
+                    this.ExibirPainelDispensavel(resposta.Mensagem.Texto, textoCancelar: "ok");
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Mvx.Resolve<IAnalyticsService>().SendException("MUSICAS-FAVORITAS-VIEW-ATUALIZAR-LISTA-MUSICAS", ex);
                 // Rethrown after logging; callers are async void, so the exception reaches the

@@ -66,7 +66,7 @@ namespace Radio.App.ViewModels
 
                 if (!string.IsNullOrEmpty(mensagemValidacao))
                 {
-                    this.ExibirPainelDispensavel(mensagemValidacao, bttn1: "ok");
+                    this.ExibirPainelDispensavel(mensagemValidacao, textoCancelar: "ok");
                     return;
                 }
 
@@ -76,9 +76,9 @@ namespace Radio.App.ViewModels
 
                 // On success the page closes and returns to the list.
                 if (resposta.EhSucesso) ExecutarVoltar();
-                else this.ExibirPainelDispensavel(resposta.Mensagem.Texto, bttn1: "ok");
+                else this.ExibirPainelDispensavel(resposta.Mensagem.Texto, textoCancelar: "ok");
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Mvx.Resolve<IAnalyticsService>().SendException("NOVO-PEDIDO-MUSICA-VIEW-EXECUTAR-ENVIAR-PEDIDO", ex);
                 // Unlike the favourites list, errors are logged and shown here, not rethrown.

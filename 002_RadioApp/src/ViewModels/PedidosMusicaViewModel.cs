@@ -77,10 +77,10 @@ namespace Radio.App.ViewModels
                 }
                 else
                 {
-                    this.ExibirPainelDispensavel(resposta.Mensagem.Texto, bttn1: "ok");
+                    this.ExibirPainelDispensavel(resposta.Mensagem.Texto, textoCancelar: "ok");
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Mvx.Resolve<IAnalyticsService>().SendException("PEDIDOS-MUSICA-VIEW-CARREGAR-MAIS-PEDIDOS", ex);
                 this.ExibirMensagemAmigavelErroNoApp();

@@ -74,7 +74,7 @@ namespace Radio.App.ViewModels
                     }
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Mvx.Resolve<IAnalyticsService>().SendException("ESQUECI-SENHA-EXECUTAR-ENVIAR", ex);
 			

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
-using MvvmCross.Plugins.Visibility;
 using Radio.App.Model;
 using Radio.App.Plugins.Analytics;
 using Radio.App.Services;
@@ -167,7 +166,7 @@ namespace Radio.App.ViewModels
         public bool VerNotificacao(string parametro)
         {
             ReleaseHandlers();
-            return ShowViewModel<LandingViewModel>(new { idOferta = parametro });
+            return ShowViewModel<LandingViewModel>(new { parametro = parametro });
         }
 
         protected virtual void ReleaseHandlers()
@@ -265,7 +264,7 @@ namespace Radio.App.ViewModels
 
         public void ExecutarVerCampanha(string parametro)
         {
-            ShowViewModel<LandingViewModel>(new { idOferta = parametro});
+            ShowViewModel<LandingViewModel>(new { parametro = parametro});
         }
 	}
 }

@@ -1,5 +1,4 @@
 using MvvmCross.Platform;
-using Radio.App.Dao;
 using Radio.App.Plugins.Analytics;
 using Radio.App.Services;
 using System.Runtime.Serialization;

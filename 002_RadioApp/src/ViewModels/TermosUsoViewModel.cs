@@ -1,6 +1,5 @@
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
-using Radio.App.Dao;
 using Radio.App.Plugins.Analytics;
 using Radio.App.Services;
 using System;

@@ -27,11 +27,11 @@ namespace Radio.App.Plugins.Analytics
     public interface IAnalyticsService
     {
         void SendTrace(string text, TraceLevel level);
-        void SendEvent(string category, string action, string label, int value);
+        void SendEvent(string category, string action, string label, int value = 0);
         /// <summary>
         /// Request passes a call-site tag such as "GET-RAW-" + url as method.
         /// </summary>
-        void SendException(string method, Exception ex, bool isFatal, params string[] tags);
+        void SendException(string method, System.Exception ex, bool isFatal = false, params string[] tags);
         void SendSocial(string network, string action, string target);
         /// <summary>
         /// Request sends the category "API" or "RAW", the service or URL as variable, and the label

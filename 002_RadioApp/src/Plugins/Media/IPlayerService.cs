@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace Radio.App.Plugins.Media
 {
     /// <summary>
-    /// The numbers are not contiguous (2, 3, 5, 6), so treat values by name and never by order or
+    /// The numbers are not in order (1 to 6), so treat values by name and never by order or
     /// arithmetic.
     /// </summary>
     [DataContract]
@@ -17,7 +17,11 @@ namespace Radio.App.Plugins.Media
         [EnumMember]
         Buffering = 2,        
         [EnumMember]
-        Tocando = 3               
+        Tocando = 3,
+        [EnumMember]
+        Encerrado = 1,
+        [EnumMember]
+        Erro = 4
     }
 
     /// <summary>
