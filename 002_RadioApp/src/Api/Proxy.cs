@@ -126,7 +126,7 @@ namespace Radio.App.Api
 			{				
 				// bundleId is appended as is, without URL escaping, and this is the only call that
 				// goes through GetAsync, without the session secret or token.
-				return Request.GetAsync("http://itunes.apple.com/lookup?bundleId="+bundleId, taskToken);
+				return Request.GetAsync((Environment.GetEnvironmentVariable("RADIO_ITUNES_URL") ?? "http://itunes.apple.com/lookup") + "?bundleId="+bundleId, taskToken);
 			}
 
 			/// <summary>

@@ -22,7 +22,7 @@ namespace Radio.App.Api
     /// </summary>
     internal static class Request
     {
-		private static readonly string BASE_URL = "https://api.radio-service.example/";
+		private static readonly string BASE_URL = Environment.GetEnvironmentVariable("RADIO_API_URL") ?? "https://api.radio-service.example/";
 
         internal static readonly System.Globalization.CultureInfo DEFAULT_CULTURE = new System.Globalization.CultureInfo ("en-US");
 

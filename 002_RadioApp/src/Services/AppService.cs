@@ -159,7 +159,7 @@ namespace Radio.App.Services
 
             // Coordinates are formatted with the invariant culture so the decimal separator is a
             // dot whatever the device locale.
-            Resposta<string> cep = await Api.Request.GetAsync("https://maps.googleapis.com/maps/api/geocode/xml?latlng=" + latitude.ToString(CultureInfo.InvariantCulture) + "," + longitude.ToString(CultureInfo.InvariantCulture) + "&location_type=ROOFTOP&result_type=street_address&key=YOUR_GOOGLE_MAPS_API_KEY", taskToken);
+            Resposta<string> cep = await Api.Request.GetAsync((Environment.GetEnvironmentVariable("RADIO_GEOCODE_URL") ?? "https://maps.googleapis.com/maps/api/geocode/xml") + "?latlng=" + latitude.ToString(CultureInfo.InvariantCulture) + "," + longitude.ToString(CultureInfo.InvariantCulture) + "&location_type=ROOFTOP&result_type=street_address&key=YOUR_GOOGLE_MAPS_API_KEY", taskToken);
             if (cep == null)
                 return null;
             // A failed request keeps the code, error and message but carries no location.
