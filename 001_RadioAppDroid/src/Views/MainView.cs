@@ -5,11 +5,8 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.Net;
 using Android.OS;
-using Android.Runtime;
-using Android.Support.V4.Content;
 using Android.Util;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Widget;
 using MvvmCross.Core.ViewModels;
 using Radio.App.Droid.Plugins.Media;
@@ -28,7 +25,6 @@ using Android.Animation;
 using MvvmCross.Platform;
 using Radio.App.Exception;
 using Radio.App.Droid.Plugins.Notification;
-using Radio.App.Plugins.Log;
 using System.Collections.Generic;
 
 namespace Radio.App.Droid.Views
@@ -88,7 +84,7 @@ namespace Radio.App.Droid.Views
         /// </summary>
         public override void OnBackPressed()
         {
-            if (ViewModel.PlayerState == MediaPlayerState.TOCANDO || ViewModel.PlayerState == MediaPlayerState.ERRO)
+            if (ViewModel.PlayerState == MediaPlayerState.Tocando || ViewModel.PlayerState == MediaPlayerState.Erro)
             {
                 base.OnBackPressed();
             }

@@ -1,24 +1,16 @@
 using System;
 using Android.App;
-using Android.App.Job;
 using Android.Content;
 using Android.Content.PM;
 using Android.Net;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using MvvmCross.Binding.BindingContext;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Views;
-using MvvmCross.Droid.Views.Attributes;
 using MvvmCross.Platform;
-using MvvmCross.Platform.Droid.Platform;
-using MvvmCross.Platform.Platform;
 using Radio.App.ViewModels;
 using Radio.App.Plugins.Analytics;
-using Radio.App.Plugins.Search;
-using Radio.App.Plugins.Shared;
 
 namespace Radio.App.Droid.Views
 {

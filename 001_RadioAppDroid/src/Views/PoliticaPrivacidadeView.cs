@@ -1,17 +1,13 @@
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
-using Android.Runtime;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Views;
-using MvvmCross.Droid.Views.Attributes;
 using MvvmCross.Platform;
-using MvvmCross.Platform.Platform;
 using Radio.App.ViewModels;
-using Radio.App.Plugins.Shared;
 
 namespace Radio.App.Droid.Views
 {

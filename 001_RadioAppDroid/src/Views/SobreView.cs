@@ -2,19 +2,14 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
-using Android.Runtime;
 using Android.Text.Util;
 using Android.Views;
 using Android.Widget;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Views;
-using MvvmCross.Droid.Views.Attributes;
 using MvvmCross.Platform;
-using MvvmCross.Platform.Platform;
 using Radio.App.ViewModels;
 using Radio.App.Plugins.Analytics;
-using Radio.App.Plugins.NfcPayment;
-using Radio.App.Plugins.Shared;
 
 namespace Radio.App.Droid.Views
 {

@@ -4,7 +4,6 @@ namespace Radio.App.Droid.Plugins.Device
 	using Android.OS;
 	using Android.Provider;
     using Android.App;
-    using Android.AccessibilityServices;
     using Radio.App.Plugins.Device;
 
 	/// <summary>

@@ -24,10 +24,8 @@ namespace Radio.App.Droid.Plugins.Media
     using System.Net.Http;
     using MvvmCross.Platform;
     using Radio.App.Services;
-    using Android.Support.V4.Content;
     using Radio.App.Model;
     using Android.Util;
-    using Mindscape.Raygun4Net;
 
     /// <summary>
     /// Android service that owns the single static player, audio focus, wifi lock, media session
@@ -83,7 +81,7 @@ namespace Radio.App.Droid.Plugins.Media
         public MediaPlayer()
         {
             http = new System.Net.Http.HttpClient(new ModernHttpClient.NativeMessageHandler());
-            CurrentPlayerState = MediaPlayerState.NaoIniciado;
+            CurrentPlayerState = MediaPlayerState.Parado;
             // Volume is kept on a 0 to 100 scale and divided by 100 before it reaches the
             // renderer.
             Volume = 100;
@@ -105,7 +103,7 @@ namespace Radio.App.Droid.Plugins.Media
 
             // Fallback large icon for the notification while no album bitmap has been loaded.
             Icon = BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.Icon);
-            MainViewType = typeof(Radio.App.Droid.Views.InitView);
+            MainViewType = typeof(global::Radio.App.Droid.Views.InitView);
             playerListener = new MediaPlayerListener(this);
             audioManager = (AudioManager)GetSystemService(AudioService);
             wifiManager = (WifiManager)GetSystemService(WifiService);
@@ -153,7 +151,7 @@ namespace Radio.App.Droid.Plugins.Media
                         break;
                     case ExoPlayer.StateReady:
                         Reiniciar();
-                        OnStateChanged(MediaPlayerState.Playing);
+                        OnStateChanged(MediaPlayerState.Tocando);
                         break;
                     default:
                         break;
@@ -273,7 +271,7 @@ namespace Radio.App.Droid.Plugins.Media
                 if (audioManager.RequestAudioFocus(this, Stream.Music, AudioFocus.Gain)
                     != AudioFocusRequest.Granted)
                 {
-                    OnStateChanged(MediaPlayerState.NaoIniciado);
+                    OnStateChanged(MediaPlayerState.Parado);
                     OnPlayerError("Não foi possível inicializar o player. Tente novamente, e se o erro persistir, nos envie uma mensagem pelo Fale Conosco.");
                 }
             }
@@ -308,7 +306,7 @@ namespace Radio.App.Droid.Plugins.Media
             var previousState = CurrentPlayerState;
             // State changes first so that listeners and the notification update even when no
             // player exists.
-            OnStateChanged(MediaPlayerState.NaoIniciado);
+            OnStateChanged(MediaPlayerState.Parado);
 
             if (mediaPlayer != null)
             {
@@ -808,7 +806,7 @@ namespace Radio.App.Droid.Plugins.Media
                     this.CurrentPlayerState = e;
                     PararMonitoramentoStreamingMetadata();
                     break;
-                case MediaPlayerState.Playing:
+                case MediaPlayerState.Tocando:
                     UpdatePlaybackState(PlaybackStateCompat.StatePlaying);
                     this.CurrentPlayerState = e;
                     StopForeground(true);
@@ -818,9 +816,9 @@ namespace Radio.App.Droid.Plugins.Media
                     break;
                 case MediaPlayerState.Pausado:
                     UpdatePlaybackState(PlaybackStateCompat.StatePaused);
-					// Paused is reported to listeners as NaoIniciado; CurrentPlayerState never
+					// Paused is reported to listeners as Parado; CurrentPlayerState never
 					// holds Pausado.
-					CurrentPlayerState = MediaPlayerState.NaoIniciado;
+					CurrentPlayerState = MediaPlayerState.Parado;
                     StopForeground(true);
                     notificationManager.CancelAll();
                     PararMonitoramentoStreamingMetadata();
@@ -831,7 +829,7 @@ namespace Radio.App.Droid.Plugins.Media
                         StartNotification(false);
                     }
                     break;
-				case MediaPlayerState.NaoIniciado:
+				case MediaPlayerState.Parado:
                     UpdatePlaybackState(PlaybackStateCompat.StateStopped);
                     this.CurrentPlayerState = e;
                     StopForeground(true);

@@ -81,7 +81,7 @@ namespace Radio.App.Droid.Plugins.Media
                     player.OnStateChanged(MediaPlayerState.Buffering);
 					break;
                 case ExoPlayer.StateEnded:
-                    player.OnStateChanged(MediaPlayerState.Ended);
+                    player.OnStateChanged(MediaPlayerState.Encerrado);
                     // Not awaited, so the state change is never held up by the server call.
                     ContabilizarTempoTotalAudio();
                     break;
@@ -92,7 +92,7 @@ namespace Radio.App.Droid.Plugins.Media
                     // Playback recovered, so later errors get a fresh set of retries.
                     _restartAttempts = 0;
                     _startPlayingDate = DateTime.Now;
-	                player.OnStateChanged(MediaPlayerState.Playing);
+	                player.OnStateChanged(MediaPlayerState.Tocando);
 					break;
                 default:
                     break;
@@ -119,7 +119,7 @@ namespace Radio.App.Droid.Plugins.Media
             // them twice.
             _listaTempoTotalAudicao.Clear();
 
-            var response = await _service.ContabilizarAudicaoAsync(tempoTotalAudicao);
+            var response = await _service.ContabilizarAudicaoAsync(tempoTotalAudicao, System.Threading.CancellationToken.None);
             if (!response.EhSucesso)
             {
                 if (response.Error != null)

@@ -1,12 +1,10 @@
 namespace Radio.App.Droid.Plugins.Media
 {
     using Android.App;
-    using Android.App.Admin;
     using Android.Content;
     using Android.Content.PM;
     using Android.Graphics;
     using Android.Media;
-    using Android.Media.Browse;
     using Android.OS;
     using Android.Support.V4.Media.Session;
     using Android.Util;
@@ -14,8 +12,6 @@ namespace Radio.App.Droid.Plugins.Media
     using Android.Webkit;
     using Android.Widget;
     using Java.Lang;
-    using Mindscape.Raygun4Net;
-    using Org.Json;
     using System;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using Java.Net;
 using Android.Content;
 using MvvmCross.Platform;
 using Android.Net;

@@ -6,7 +6,6 @@ using Java.Lang;
 using MvvmCross.Platform;
 using Radio.App.Plugins.Analytics;
 using Radio.App.Plugins.Notification;
-using Radio.App.Plugins.Settings;
 using System.Collections.Generic;
 using Radio.App.ViewModels;
 using Radio.App.Droid.Views;

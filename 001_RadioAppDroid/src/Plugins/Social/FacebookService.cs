@@ -2,7 +2,6 @@ using System;
 using Android.Content;
 using Java.Lang;
 using MvvmCross.Platform;
-using MvvmCross.Platform.Droid.Platform;
 using Radio.App.Exception;
 using Radio.App.Plugins.Analytics;
 using Facebook;
