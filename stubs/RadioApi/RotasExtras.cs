@@ -1,0 +1,125 @@
+// Replacement for the radio station's web API (no registry serves it): the routes that are not
+// EndPoints: the live stream, the now-playing names, the campaigns' landing pages, and plain
+// stand-ins for Google's geocoding XML and the iTunes lookup.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+namespace RadioApi
+{
+    public sealed partial class ServidorRadio
+    {
+        /// <summary>
+        /// Eight silent MPEG frames (128 kbps, 44.1 kHz), what the stream sends every 200 ms.
+        /// </summary>
+        private static readonly byte[] BLOCO_AUDIO = Enumerable.Range(0, 8 * 417)
+            .Select(i => (byte)((i % 417) switch { 0 => 0xFF, 1 => 0xFB, 2 => 0x90, 3 => 0x64, _ => 0 }))
+            .ToArray();
+
+        private void MapearExtras()
+        {
+            var parando = _app.Lifetime.ApplicationStopping;
+
+            _app.MapGet("/aovivo/stream", async (HttpContext ctx) =>
+            {
+                ctx.Response.ContentType = "audio/mpeg";
+                using (var fim = CancellationTokenSource.CreateLinkedTokenSource(ctx.RequestAborted, parando))
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            await ctx.Response.Body.WriteAsync(BLOCO_AUDIO, fim.Token);
+                            await ctx.Response.Body.FlushAsync(fim.Token);
+                            await Task.Delay(200, fim.Token);
+                        }
+                    }
+                    catch (OperationCanceledException)
+                    {
+                    }
+                    catch (IOException)
+                    {
+                    }
+                }
+            });
+
+            _app.MapGet("/aovivo/tocando", () => Results.Text(FaixaNoAr().Nome, "text/plain; charset=utf-8"));
+
+            _app.MapGet("/campanhas/{id}", (string id) =>
+            {
+                var campanha = Campanhas.FirstOrDefault(x => x.Url == "/campanhas/" + id);
+                return campanha == null
+                    ? Results.NotFound()
+                    : Results.Text("<html><head><meta charset=\"utf-8\"><title>" + WebUtility.HtmlEncode(campanha.Titulo) + "</title></head><body><h1>"
+                        + WebUtility.HtmlEncode(campanha.Titulo) + "</h1><p>" + WebUtility.HtmlEncode(campanha.Descricao) + "</p></body></html>", "text/html; charset=utf-8");
+            });
+
+            _app.MapGet("/geocode/xml", (HttpContext ctx) => Results.Text(Geocodificar(ctx.Request.Query["latlng"].ToString()).ToString(), "application/xml; charset=utf-8"));
+
+            _app.MapGet("/itunes/lookup", (HttpContext ctx) =>
+            {
+                var app = AppsITunes.FirstOrDefault(a => a.BundleId == ctx.Request.Query["bundleId"].ToString());
+                var texto = app == null
+                    ? "{\"resultCount\":0, \"results\":[]}"
+                    : "{\"resultCount\":1, \"results\":[{\"kind\":\"software\", \"trackId\":" + app.TrackId + ", \"bundleId\":"
+                        + JsonSerializer.Serialize(app.BundleId, Json) + ", \"trackName\":" + JsonSerializer.Serialize(app.Nome, Json) + "}]}";
+                return Results.Text(texto, "application/json; charset=utf-8");
+            });
+        }
+
+        /// <summary>
+        /// The playlist plays in a loop from midnight of the server's clock.
+        /// </summary>
+        public Faixa FaixaNoAr()
+        {
+            var agora = Agora();
+            var posicao = (long)(agora - agora.Date).TotalSeconds % Programacao.Sum(f => f.Segundos);
+            foreach (var faixa in Programacao)
+            {
+                if (posicao < faixa.Segundos)
+                    return faixa;
+                posicao -= faixa.Segundos;
+            }
+            return Programacao[0];
+        }
+
+        /// <summary>
+        /// A GeocodeResponse for the place of the data nearest to "lat,lng".
+        /// </summary>
+        private XElement Geocodificar(string latlng)
+        {
+            var partes = latlng.Split(',');
+            if (partes.Length != 2
+                || !double.TryParse(partes[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
+                || !double.TryParse(partes[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lng))
+                return new XElement("GeocodeResponse", new XElement("status", "INVALID_REQUEST"));
+
+            var lugar = Lugares.OrderBy(l => Math.Pow(l.Latitude - lat, 2) + Math.Pow(l.Longitude - lng, 2)).First();
+            return new XElement("GeocodeResponse",
+                new XElement("status", "OK"),
+                new XElement("result",
+                    new XElement("type", "street_address"),
+                    new XElement("formatted_address", lugar.Cidade + " - " + lugar.EstadoSigla + ", " + lugar.CodigoPostal + ", Brasil"),
+                    Componente(lugar.Cidade, lugar.Cidade, "administrative_area_level_2", "political"),
+                    Componente(lugar.Estado, lugar.EstadoSigla, "administrative_area_level_1", "political"),
+                    Componente("Brasil", "BR", "country", "political"),
+                    Componente(lugar.CodigoPostal, lugar.CodigoPostal, "postal_code")));
+        }
+
+        private static XElement Componente(string nomeLongo, string nomeCurto, params string[] tipos)
+        {
+            return new XElement("address_component",
+                new XElement("long_name", nomeLongo),
+                new XElement("short_name", nomeCurto),
+                tipos.Select(t => new XElement("type", t)));
+        }
+    }
+}
