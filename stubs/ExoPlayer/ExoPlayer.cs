@@ -1,7 +1,8 @@
 // Stand-in for the ExoPlayer binding (not served by any registry here): no sound is made. Prepare
 // with PlayWhenReady reports Preparing, then opens the stream URI over HTTP and reports Ready once
 // it answers (reading and dropping its bytes), Ended when the stream ends, or OnPlayerError when it
-// can't be had; Stop and Release close it. Listeners are called on the thread that made the player.
+// can't be had; Stop and Release close it. The stream is read off the main thread; listeners are
+// called on the thread that made the player.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -145,7 +146,9 @@ namespace Com.Google.Android.Exoplayer
             _renderer = renderers.OfType<MediaCodecAudioTrackRenderer>().First();
             _cancelamento = new CancellationTokenSource();
             Mudar(ExoPlayer.StatePreparing);
-            _ = AbrirAsync(_renderer.Fonte.Uri.ToString(), _cancelamento.Token);
+            var uri = _renderer.Fonte.Uri.ToString();
+            var cancelamento = _cancelamento.Token;
+            Task.Run(() => AbrirAsync(uri, cancelamento));
         }
 
         public void SendMessage(TrackRenderer target, int messageType, object message)
