@@ -5,7 +5,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -56,10 +55,11 @@ namespace RadioApi
             _app.MapGet("/campanhas/{id}", (string id) =>
             {
                 var campanha = Campanhas.FirstOrDefault(x => x.Url == "/campanhas/" + id);
+                string Html(string texto) => texto.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                 return campanha == null
                     ? Results.NotFound()
-                    : Results.Text("<html><head><meta charset=\"utf-8\"><title>" + WebUtility.HtmlEncode(campanha.Titulo) + "</title></head><body><h1>"
-                        + WebUtility.HtmlEncode(campanha.Titulo) + "</h1><p>" + WebUtility.HtmlEncode(campanha.Descricao) + "</p></body></html>", "text/html; charset=utf-8");
+                    : Results.Text("<html><head><meta charset=\"utf-8\"><title>" + Html(campanha.Titulo) + "</title></head><body><h1>"
+                        + Html(campanha.Titulo) + "</h1><p>" + Html(campanha.Descricao) + "</p></body></html>", "text/html; charset=utf-8");
             });
 
             _app.MapGet("/geocode/xml", (HttpContext ctx) => Results.Text(Geocodificar(ctx.Request.Query["latlng"].ToString()).ToString(), "application/xml; charset=utf-8"));
