@@ -13,10 +13,16 @@ namespace Radio.App.Tests
 {
     /// <summary>
     /// The core as the app starts it (AppInitializer), in this test process, with the platform's
-    /// services it resolves held by plain test doubles.
+    /// services it resolves held by plain test doubles, talking to the radio API replacement
+    /// (Servidor).
     /// </summary>
     public static class Nucleo
     {
+        /// <summary>
+        /// The station's secret, as the app's Setup passes it.
+        /// </summary>
+        public const string Segredo = "8d1e6c2a4b7f4e0c9a3d5f1b2c7e9a04";
+
         private static bool _iniciado;
 
         public static void Iniciar()
@@ -25,13 +31,14 @@ namespace Radio.App.Tests
                 return;
             _iniciado = true;
 
+            Servidor.Iniciar();
             var pasta = Path.Combine(Path.GetTempPath(), "radioapp-nucleo-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", pasta);
 
             Mvx.RegisterSingleton<IDeviceInfoService>(new Aparelho());
             Mvx.RegisterSingleton<INetworkService>(new Rede());
             Mvx.RegisterSingleton<IAnalyticsService>(new Analytics());
-            new AppInitializer(null, "radio.app.testes", "segredo", 1, 0, 0, 0).Initialize();
+            new AppInitializer(null, "radio.app.testes", Segredo, 1, 0, 0, 0).Initialize();
         }
 
         public class Aparelho : IDeviceInfoService
