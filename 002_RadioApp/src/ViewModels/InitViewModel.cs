@@ -224,22 +224,20 @@ namespace Radio.App.ViewModels
 
 				} else {
 
+					// A start with no update pending clears the counter, so a later update
+					// starts again as optional.
+					var appSettings = Mvx.Resolve<ISettings> ();
+					if (appSettings.Contains (NOT_UPDATED_COUNTER_KEY)) {
+						appSettings.Remove (NOT_UPDATED_COUNTER_KEY);
+					}
+
 					ExecutarFinalizarInicializacao ();
 				}
 			}
 		}
 
-		/// <summary>
-		/// Reaching the main screen clears the pending-update counter, so a later update starts
-		/// again as optional.
-		/// </summary>
 		private void ExecutarFinalizarInicializacao ()
 		{
-			var appSettings = Mvx.Resolve<ISettings> ();
-			if (appSettings.Contains (NOT_UPDATED_COUNTER_KEY)) {
-				appSettings.Remove (NOT_UPDATED_COUNTER_KEY);
-			}
-
 			ShowViewModel<MainViewModel> ();
 
 			if (!string.IsNullOrEmpty (AppInitializer.Args)) {
