@@ -11,31 +11,25 @@ namespace RadioApi
     {
         private void MapearOuvinte()
         {
-            Api("consumidor/incluir", Acesso.Sessao, c => ComOuvinte(c, dados =>
+            Api("consumidor/incluir", Acesso.Sessao, c => ComOuvinte(c, (dados, email, senha) =>
             {
-                var senha = Cadastro.Texto(dados, "Pass");
-                if (string.IsNullOrWhiteSpace(Cadastro.Texto(dados, "Email")) || string.IsNullOrEmpty(senha))
+                if (email == null || senha == null)
                     return Falha(400, "Informe seu e-mail e uma senha.", "cadastro sem e-mail ou senha");
-                if (senha.Length < 6)
-                    return SenhaCurta();
-                if (PorEmail(Cadastro.Texto(dados, "Email")) != null)
-                    return EmailEmUso(Cadastro.Texto(dados, "Email"));
-
-                var cadastro = Incluir(dados, false);
-                return Ok(null, "Cadastro realizado! Enviamos para " + cadastro.Email + " o código para ativar sua conta.");
+                return Recusa(email, senha, null)
+                    ?? Ok(null, "Cadastro realizado! Enviamos para " + Incluir(dados, senha, false).Email + " o código para ativar sua conta.");
             }));
 
             // Links the account that has this Facebook id or e-mail, else creates one.
-            Api("consumidor/incluir-facebook", Acesso.Sessao, c => ComOuvinte(c, dados =>
+            Api("consumidor/incluir-facebook", Acesso.Sessao, c => ComOuvinte(c, (dados, email, senha) =>
             {
                 var facebook = Cadastro.Texto(dados, "FacebookId");
                 if (string.IsNullOrWhiteSpace(facebook))
                     return Falha(400, "Não recebemos sua conta do Facebook. Tente de novo.", "FacebookId vazio");
 
-                var cadastro = PorFacebook(facebook) ?? PorEmail(Cadastro.Texto(dados, "Email"));
+                var cadastro = PorFacebook(facebook) ?? PorEmail(email);
                 if (cadastro == null)
                 {
-                    Incluir(dados, true);
+                    Incluir(dados, senha, true);
                     return Ok(null, "Bem-vindo à " + Estacao.Nome + "! Sua conta foi criada com o Facebook.");
                 }
                 if (!string.IsNullOrEmpty(cadastro.FacebookId) && cadastro.FacebookId != facebook)
@@ -47,24 +41,16 @@ namespace RadioApi
 
             Api("consumidor/obter", Acesso.Ouvinte, c => Ok(c.Ouvinte.Dados));
 
-            Api("consumidor/atualizar", Acesso.Ouvinte, c => ComOuvinte(c, dados =>
+            // A password sent replaces the account's; without one it stays.
+            Api("consumidor/atualizar", Acesso.Ouvinte, c => ComOuvinte(c, (dados, email, senha) =>
             {
-                var email = Cadastro.Texto(dados, "Email");
-                var senha = Cadastro.Texto(dados, "Pass");
-                if (string.IsNullOrWhiteSpace(email))
+                if (email == null)
                     return Falha(400, "Informe seu e-mail.", "atualização sem e-mail");
-                var dono = PorEmail(email);
-                if (dono != null && dono != c.Ouvinte)
-                    return EmailEmUso(email);
-                if (!string.IsNullOrEmpty(senha))
-                {
-                    if (senha.Length < 6)
-                        return SenhaCurta();
-                    c.Ouvinte.Senha = senha;
-                }
+                var recusa = Recusa(email, senha, c.Ouvinte);
+                if (recusa != null)
+                    return recusa;
 
-                dados.Remove("Pass");
-                dados["Email"] = email.Trim();
+                c.Ouvinte.Senha = senha ?? c.Ouvinte.Senha;
                 c.Ouvinte.Dados = dados;
                 return Ok(null, "Seus dados foram atualizados.");
             }));
@@ -92,35 +78,54 @@ namespace RadioApi
         }
 
         /// <summary>
-        /// Reads the JSON Ouvinte of the body and hands it to the handler.
+        /// Reads the JSON Ouvinte of the body, takes its password (Pass) out and hands the profile,
+        /// its trimmed e-mail and the password (each null when empty) to the handler.
         /// </summary>
-        private static Resposta ComOuvinte(Chamada c, Func<JsonObject, Resposta> tratar)
+        private static Resposta ComOuvinte(Chamada c, Func<JsonObject, string, string, Resposta> tratar)
         {
-            JsonObject dados;
+            JsonObject dados = null;
+            var erro = "corpo vazio";
             try
             {
                 dados = JsonNode.Parse(c.Corpo ?? string.Empty, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
             }
             catch (JsonException ex)
             {
-                return Falha(400, "Não conseguimos ler seus dados de cadastro.", ex.Message);
+                erro = ex.Message;
             }
-            return dados == null ? Falha(400, "Não conseguimos ler seus dados de cadastro.", "corpo vazio") : tratar(dados);
+            if (dados == null)
+                return Falha(400, "Não conseguimos ler seus dados de cadastro.", erro);
+
+            var email = Cadastro.Texto(dados, "Email")?.Trim();
+            var senha = Cadastro.Texto(dados, "Pass");
+            dados.Remove("Pass");
+            dados["Email"] = email;
+            return tratar(dados, string.IsNullOrEmpty(email) ? null : email, string.IsNullOrEmpty(senha) ? null : senha);
         }
 
-        private Cadastro Incluir(JsonObject dados, bool ativo)
+        /// <summary>
+        /// Why this account (null for a new one) can't take the e-mail and password, or null.
+        /// </summary>
+        private Resposta Recusa(string email, string senha, Cadastro conta)
         {
-            var senha = Cadastro.Texto(dados, "Pass");
+            if (senha != null && senha.Length < 6)
+                return Falha(400, "Informe uma senha com 6 caracteres ou mais.", "senha curta");
+            var dono = PorEmail(email);
+            return dono != null && dono != conta
+                ? Falha(400, "O e-mail " + email + " já está cadastrado. Use outro ou recupere sua senha.", "e-mail em uso")
+                : null;
+        }
+
+        private Cadastro Incluir(JsonObject dados, string senha, bool ativo)
+        {
             var cadastro = new Cadastro
             {
                 Id = Ouvintes.Count + 1,
-                Senha = string.IsNullOrEmpty(senha) ? null : senha,
+                Senha = senha,
                 Ativo = ativo,
                 CodigoAtivacao = ativo ? null : NovoCodigo(),
                 Dados = dados
             };
-            dados.Remove("Pass");
-            dados["Email"] = Cadastro.Texto(dados, "Email")?.Trim();
             Ouvintes.Add(cadastro);
             return cadastro;
         }
@@ -159,16 +164,6 @@ namespace RadioApi
         private Resposta FacebookDesconhecido(string facebook)
         {
             return Falha(404, "Não encontramos uma conta ligada a este Facebook. Entre com o Facebook para se cadastrar.", "FacebookId desconhecido: '" + facebook + "'");
-        }
-
-        private static Resposta EmailEmUso(string email)
-        {
-            return Falha(400, "O e-mail " + email.Trim() + " já está cadastrado. Use outro ou recupere sua senha.", "e-mail em uso");
-        }
-
-        private static Resposta SenhaCurta()
-        {
-            return Falha(400, "Informe uma senha com 6 caracteres ou mais.", "senha curta");
         }
     }
 }
