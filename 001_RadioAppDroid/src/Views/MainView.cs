@@ -57,6 +57,7 @@ namespace Radio.App.Droid.Views
         private TextView LyricsTextView => FindViewById<TextView>(Resource.Id.lyricsTextView);
         private Button IniciarButton => FindViewById<Button>(Resource.Id.iniciarButton);
         private Button PararButton => FindViewById<Button>(Resource.Id.pararButton);
+        private SeekBar VolumeSeekBar => FindViewById<SeekBar>(Resource.Id.volumeSeekBar);
         private ImageButton MenuButton => FindViewById<ImageButton>(Resource.Id.menuButton);
         private ImageButton FecharMenuButton => FindViewById<ImageButton>(Resource.Id.fecharMenuButton);
         private Button AcaoAvaliarButton => FindViewById<Button>(Resource.Id.avaliarButtonAction);
@@ -143,6 +144,7 @@ namespace Radio.App.Droid.Views
 
             IniciarButton.Click -= IniciarButton_Click;
             PararButton.Click -= PararButton_Click;
+            VolumeSeekBar.ProgressChanged -= VolumnBar_ProgressChanged;
 
 
         }
@@ -190,6 +192,7 @@ namespace Radio.App.Droid.Views
 
             IniciarButton.Click += IniciarButton_Click;
             PararButton.Click += PararButton_Click;
+            VolumeSeekBar.ProgressChanged += VolumnBar_ProgressChanged;
 
             // Player
             BindService(mediaPlayerServiceIntent, mediaPlayerServiceConnection, Bind.AutoCreate);
@@ -599,10 +602,11 @@ namespace Radio.App.Droid.Views
                 // Inicializações basicas
                 var appService = Mvx.Resolve<IAppService>();
                 var facebookService = Mvx.Resolve<IFacebookService>();
+                var infoRadio = await appService.ObterInfoRadioAsync(cancellationTokenSource.Token);
 
                 try
                 {
-                    var sucesso = await facebookService.CompartilharASync(string.Empty);
+                    var sucesso = await facebookService.CompartilharASync(string.Format("CURTINDO {1} - {2} #{0} #DROID{0}", infoRadio.Detalhe.Nome, ViewModel.NoAr.Musica.Titulo, ViewModel.NoAr.Musica.Artista));
                     if (sucesso)
                     {
                         ViewModel.ExibirPainelTemporario("Compartilhado com sucesso.", "Ok", "", 3);

@@ -624,6 +624,10 @@ namespace Radio.App.Droid.Plugins.Media
                     case ActionStop:
                         Stop();
                         break;
+                    case ActionTogglePlayback:
+                        if (CurrentPlayerState == MediaPlayerState.Tocando) Pause();
+                        else Play();
+                        break;
                     case ActionVolume:
                         // Extras may be null here, in which case ContainsKey throws; the volume
                         // extra uses the action string as its key.

@@ -51,8 +51,7 @@ namespace Radio.App.Droid.Plugins.Media
             {
                 case Keycode.Headsethook:
                 case Keycode.MediaPlayPause:
-                    // The toggle action is listed in the service's filter, but OnStartCommand has
-                    // no case for it, so it has no effect there.
+                    // The toggle action pauses while playing and plays otherwise.
                     keyChosenAction = MediaPlayer.ActionTogglePlayback;
                     break;
                 case Keycode.MediaPlay:
