@@ -1,6 +1,6 @@
 // Replacement for the radio station's web API (no registry serves it): the routes that are not
-// EndPoints: the live stream, the now-playing names, the campaigns' landing pages, and plain
-// stand-ins for Google's geocoding XML and the iTunes lookup.
+// EndPoints: the live stream, the now-playing names, the campaigns' landing pages, the songs'
+// images (blank placeholders), and plain stand-ins for Google's geocoding XML and the iTunes lookup.
 using System;
 using System.Globalization;
 using System.IO;
@@ -23,12 +23,42 @@ namespace RadioApi
             .Select(i => (byte)((i % 417) switch { 0 => 0xFF, 1 => 0xFB, 2 => 0x90, 3 => 0x64, _ => 0 }))
             .ToArray();
 
+        /// <summary>
+        /// A blank 1x1 PNG: the songs' album covers and artist photos are placeholders.
+        /// </summary>
+        private static readonly byte[] IMAGEM_VAZIA = Convert.FromBase64String(
+            "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
+
+        /// <summary>
+        /// False while the station's stream is off the air: its URL answers 503.
+        /// </summary>
+        public bool Transmitindo { get; set; } = true;
+
+        /// <summary>
+        /// How many times the stream was asked for.
+        /// </summary>
+        public int PedidosStream;
+
+        /// <summary>
+        /// A path of this server (starting with "/") as a URL the app can open.
+        /// </summary>
+        private static string Absoluta(string url, string urlBase)
+        {
+            return url != null && url.StartsWith("/") ? urlBase + url.Substring(1) : url;
+        }
+
         private void MapearExtras()
         {
             var parando = _app.Lifetime.ApplicationStopping;
 
             _app.MapGet("/aovivo/stream", async (HttpContext ctx) =>
             {
+                Interlocked.Increment(ref PedidosStream);
+                if (!Transmitindo)
+                {
+                    ctx.Response.StatusCode = 503;
+                    return;
+                }
                 ctx.Response.ContentType = "audio/mpeg";
                 using (var fim = CancellationTokenSource.CreateLinkedTokenSource(ctx.RequestAborted, parando))
                 {
@@ -61,6 +91,11 @@ namespace RadioApi
                     : Results.Text("<html><head><meta charset=\"utf-8\"><title>" + Html(campanha.Titulo) + "</title></head><body><h1>"
                         + Html(campanha.Titulo) + "</h1><p>" + Html(campanha.Descricao) + "</p></body></html>", "text/html; charset=utf-8");
             });
+
+            _app.MapGet("/imagens/{**caminho}", (string caminho) =>
+                Musicas.Any(m => m.AlbumCapaUrl == "/imagens/" + caminho || m.ArtistaFotoUrl == "/imagens/" + caminho)
+                    ? Results.Bytes(IMAGEM_VAZIA, "image/png")
+                    : Results.NotFound());
 
             _app.MapGet("/geocode/xml", (HttpContext ctx) => Results.Text(Geocodificar(ctx.Request.Query["latlng"].ToString()).ToString(), "application/xml; charset=utf-8"));
 

@@ -14,7 +14,14 @@ namespace RadioApi
             {
                 var musica = Musicas.FirstOrDefault(m => Igual(m.Artista, c["artista"]) && Igual(m.Titulo, c["musica"]));
                 return musica != null
-                    ? Ok(musica)
+                    ? Ok(new Musica
+                    {
+                        Titulo = musica.Titulo,
+                        Artista = musica.Artista,
+                        Letra = musica.Letra,
+                        AlbumCapaUrl = Absoluta(musica.AlbumCapaUrl, c.Base),
+                        ArtistaFotoUrl = Absoluta(musica.ArtistaFotoUrl, c.Base),
+                    })
                     : Falha(404, "Não encontramos a música " + c["musica"] + " de " + c["artista"] + ".", "música fora da base");
             });
 
@@ -63,7 +70,7 @@ namespace RadioApi
                     x.Id,
                     x.Titulo,
                     x.Descricao,
-                    Url = x.Url.StartsWith("/") ? c.Base + x.Url.Substring(1) : x.Url,
+                    Url = Absoluta(x.Url, c.Base),
                     x.Data
                 }).ToList());
             });
