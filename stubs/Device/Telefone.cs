@@ -24,7 +24,7 @@ namespace Dispositivo
 {
     public sealed class Telefone
     {
-        public const string Comandos = "open | tap ID | type ID TEXTO | check ID | item ID|popup N | back | media play|pause|playpause|stop|hook"
+        public const string Comandos = "open | tap ID | type ID TEXTO | check ID | item ID|popup N | back | home | media play|pause|playpause|stop|hook"
             + " | notification N [tap|dismiss|AÇÃO] | push CHAVE=VALOR | focus gain|loss|transient|duck | url ENDEREÇO | wait SEGUNDOS | quit";
 
         private int _enviadosMostrados;
@@ -54,6 +54,7 @@ namespace Dispositivo
                     case "check": NaTela(() => Visivel<CompoundButton>(partes[1]).PerformClick()); break;
                     case "item": NaTela(() => Escolher(partes[1], int.Parse(partes[2]) - 1)); break;
                     case "back": NaTela(Sistema.Voltar); break;
+                    case "home": NaTela(() => Sistema.StartActivity(new Intent(Intent.ActionMain).AddCategory(Intent.CategoryHome))); break;
                     case "media": NaTela(() => TeclaDeMidia(partes[1])); break;
                     case "notification": NaTela(() => Notificacao(int.Parse(partes[1]) - 1, partes.Length > 2 ? partes[2] : "tap")); break;
                     case "push": NaTela(() => Push(linha.Trim().Substring(4).Trim())); break;
@@ -328,6 +329,8 @@ namespace Dispositivo
                 texto.Append(" " + web.Url);
             if (!view.Enabled)
                 texto.Append(" [desabilitado]");
+            if (view.Alpha < 1)
+                texto.Append(" [apagado]");
             return texto.ToString();
         }
 
