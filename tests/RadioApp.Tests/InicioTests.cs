@@ -85,11 +85,11 @@ namespace Radio.App.Tests
             using (var telefone = new Telefone())
                 pasta = telefone.Pasta;
 
-            DataDoUltimoConvite(pasta, 11);
+            Guardar(pasta, "APP-START-COUNTER", DateTime.Now.Date.AddDays(-11));
             using (var telefone = new Telefone(pasta))
                 Assert.StartsWith("== MainView", telefone.Tela);
 
-            DataDoUltimoConvite(pasta, 12);
+            Guardar(pasta, "APP-START-COUNTER", DateTime.Now.Date.AddDays(-12));
             using (var telefone = new Telefone(pasta))
             {
                 Assert.Contains("\"Ta curtindo? Deixe sua opinião sobre essa versão do app.\"", telefone.Tela);
@@ -97,16 +97,19 @@ namespace Radio.App.Tests
                 Assert.Contains("-- enviado: Intent { act=android.intent.action.VIEW dat=https://play.google.com/store/apps/details?id=com.estacaoaurora.app", telefone.Tela);
             }
 
-            DataDoUltimoConvite(pasta, 13);
+            Guardar(pasta, "APP-START-COUNTER", DateTime.Now.Date.AddDays(-13));
             using (var telefone = new Telefone(pasta))
                 Assert.StartsWith("== MainView", telefone.Fazer("tap cancelarPainelButton"));
         }
 
-        private static void DataDoUltimoConvite(string pasta, int diasAtras)
+        /// <summary>
+        /// A date the app keeps in its settings, written as the app writes it.
+        /// </summary>
+        internal static void Guardar(string pasta, string chave, DateTime data)
         {
             var arquivo = Path.Combine(pasta, "settings.json");
             var valores = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(arquivo));
-            valores["APP-START-COUNTER"] = JsonSerializer.Serialize(DateTime.Now.Date.AddDays(-diasAtras).ToString(new CultureInfo("en-US")));
+            valores[chave] = JsonSerializer.Serialize(data.ToString(new CultureInfo("en-US")));
             File.WriteAllText(arquivo, JsonSerializer.Serialize(valores));
         }
     }

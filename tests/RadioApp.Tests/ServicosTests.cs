@@ -389,7 +389,7 @@ namespace Radio.App.Tests
             var pedidos = (await musicas.ObterPedidosAsync(0, 20, Conta.Nenhum)).Detalhe.ToList();
 
             Assert.Equal(new[] { "Estrada de Terra", "luz da manhã" }, pedidos.Select(p => p.Musica));
-            Assert.Equal(servidor.Musicas[0].AlbumCapaUrl, pedidos[1].AlbumCapaUrl);
+            Assert.Equal(servidor.UrlBase + servidor.Musicas[0].AlbumCapaUrl.Substring(1), pedidos[1].AlbumCapaUrl);
         }
 
         [Fact]
@@ -432,7 +432,7 @@ namespace Radio.App.Tests
                 servidor.Agora = () => meiaNoite.AddSeconds(servidor.Programacao[0].Segundos + servidor.Programacao[1].Segundos);
                 Assert.True(chegadas.TryTake(out var segunda, 7000));
                 Assert.Equal(("Estrada de Terra", "Clara Serena"), (segunda.Titulo, segunda.Artista));
-                Assert.Equal(servidor.Musicas[1].AlbumCapaUrl, segunda.AlbumCapaUrl);
+                Assert.Equal(servidor.UrlBase + servidor.Musicas[1].AlbumCapaUrl.Substring(1), segunda.AlbumCapaUrl);
             }
             finally
             {

@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using RadioApi;
+using Xunit;
+
+namespace Radio.App.Tests
+{
+    /// <summary>
+    /// The player screen and the player service, on the phone: play and stop, what is on air,
+    /// volume, rating and sharing the song, and the player from outside the app.
+    /// </summary>
+    public class PlayerTests
+    {
+        /// <summary>
+        /// A listener signed up on the server and logged in on the phone, back on the player.
+        /// </summary>
+        internal static string Entrar(Telefone telefone)
+        {
+            var email = Conta.CadastrarEEntrarAsync().GetAwaiter().GetResult();
+            telefone.Fazer("tap menuButton", "tap meuPerfilButton", "type usuarioEditText " + email, "type senhaEditText " + Conta.Senha);
+            Assert.StartsWith("== PerfilView", telefone.Fazer("tap entrarButton"));
+            Assert.StartsWith("== MainView", telefone.Fazer("back"));
+            return email;
+        }
+
+        /// <summary>
+        /// Moves the station's playlist to the start of this entry while the action runs.
+        /// </summary>
+        internal static void NoAr(string nome, Action acao)
+        {
+            var servidor = Servidor.Iniciar();
+            var inicio = servidor.Programacao.TakeWhile(f => f.Nome != nome).Sum(f => f.Segundos);
+            servidor.Agora = () => DateTime.Today.AddSeconds(inicio + 1);
+            try
+            {
+                acao();
+            }
+            finally
+            {
+                servidor.Agora = () => DateTime.Now;
+            }
+        }
+
+        [Fact]
+        public void TocaParaEContaOTempoOuvido()
+        {
+            var servidor = Servidor.Iniciar();
+            using (var telefone = new Telefone())
+            {
+                var email = Entrar(telefone);
+                var ouvinte = servidor.Ouvintes.First(o => o.Email == email).Id;
+
+                var tela = telefone.Fazer("tap iniciarButton");
+                Assert.Contains("Button pararButton \"Parar\"", tela);
+                Assert.Contains("Button iniciarButton [gone]", tela);
+                Assert.Contains("-- som: " + servidor.UrlBase + "aovivo/stream volume 100%", tela);
+                Assert.Matches("-- notificação 1: .* \\[em andamento\\] ações: Parar", tela);
+
+                tela = telefone.Fazer("wait 2", "tap pararButton");
+                Assert.Contains("Button iniciarButton \"Iniciar\"", tela);
+                Assert.DoesNotContain("-- som:", tela);
+                Assert.Matches("-- notificação 1: \"[^\"]+\" \"[^\"]+\" ações: Iniciar", tela);
+                Assert.InRange(servidor.Audicoes[(ouvinte, DateTime.Today)], 2, 3);
+
+                telefone.Fazer("tap iniciarButton", "wait 1", "tap pararButton");
+                Assert.InRange(servidor.Audicoes[(ouvinte, DateTime.Today)], 3, 5);
+                telefone.Fazer("tap menuButton");
+                Assert.Matches("totalAudicaoTextView \"00m0[3-5]s de programação\"", telefone.Fazer("tap meuPerfilButton"));
+            }
+        }
+
+        [Fact]
+        public void StreamForaDoArTentaCincoVezesEAvisa()
+        {
+            var servidor = Servidor.Iniciar();
+            servidor.Transmitindo = false;
+            try
+            {
+                using (var telefone = new Telefone())
+                {
+                    var pedidos = servidor.PedidosStream;
+                    var tela = telefone.Fazer("tap iniciarButton");
+                    Assert.Contains("\"Perdemos a comunicação com o nosso streaming.", tela);
+                    Assert.Contains("Button iniciarButton \"Iniciar\"", tela);
+                    Assert.Equal(5, servidor.PedidosStream - pedidos);
+                }
+            }
+            finally
+            {
+                servidor.Transmitindo = true;
+            }
+        }
+
+        [Fact]
+        public void MusicaNoArChegaATelaEANotificacao()
+        {
+            using (var telefone = new Telefone())
+            {
+                NoAr("Banda Maré Alta - Luz da Manhã", () =>
+                {
+                    var tela = telefone.Fazer("tap iniciarButton");
+                    Assert.Contains("TextView tituloTextView \"Luz da Manhã\"", tela);
+                    Assert.Contains("TextView lyricsTextView \"Abre a janela que o dia chegou / ", tela);
+                    Assert.Contains("-- notificação 1: \"Luz da Manhã\" \"Banda Maré Alta\"", tela);
+                });
+                NoAr("Os Ventanias - Noite de São João", () =>
+                {
+                    var tela = telefone.Fazer("wait 5.5");
+                    Assert.Contains("TextView tituloTextView \"Noite de São João\"", tela);
+                    Assert.Contains("TextView lyricsTextView [gone]", tela);
+                    Assert.Contains("-- notificação 1: \"Noite de São João\" \"Os Ventanias\"", tela);
+                });
+            }
+        }
+
+        /// <summary>
+        /// A new song invites to rate it 8 days after the last invite (7 are not enough), and to
+        /// share it 10 days after; one invite at a time, and only while voting is open.
+        /// </summary>
+        [Fact]
+        public void ConvitesDaMusicaSeguemSeusDias()
+        {
+            string pasta;
+            using (var telefone = new Telefone())
+                pasta = telefone.Pasta;
+
+            {
+                foreach (var (avaliar, compartilhar, convite) in new[]
+                {
+                    (7, 9, (string)null),
+                    (8, 10, "Curtindo essa música? Clique no 'coração' e deixe sua avaliação."),
+                    (7, 10, "Que tal compartilhar com os amigos?"),
+                })
+                {
+                    InicioTests.Guardar(pasta, "LAST-MUSIC-EVAL-REMINDER", DateTime.Now.Date.AddDays(-avaliar));
+                    InicioTests.Guardar(pasta, "LAST-MUSIC-SHARE-REMINDER", DateTime.Now.Date.AddDays(-compartilhar));
+                    using (var outro = new Telefone(pasta))
+                    {
+                        NoAr("Clara Serena - Estrada de Terra", () =>
+                        {
+                            var tela = outro.Fazer("tap iniciarButton");
+                            if (convite == null)
+                                Assert.Contains("LinearLayout painelMensagemLayout [gone]", tela);
+                            else
+                                Assert.Contains("TextView textoMensagemTextView \"" + convite + "\"", tela);
+                        });
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void BarraDeVolumeMudaOVolumeDoPlayer()
+        {
+            using (var telefone = new Telefone())
+            {
+                telefone.Fazer("tap iniciarButton");
+                Assert.Contains("volume 40%", telefone.Fazer("type volumeSeekBar 40"));
+            }
+        }
+
+        [Fact]
+        public void AvaliarPedeLoginDepoisGuardaANotaUmaVez()
+        {
+            var servidor = Servidor.Iniciar();
+            using (var telefone = new Telefone())
+            {
+                Assert.StartsWith("== LoginView", telefone.Fazer("tap avaliarButtonAction"));
+                telefone.Fazer("back");
+
+                var email = Entrar(telefone);
+                var ouvinte = servidor.Ouvintes.First(o => o.Email == email).Id;
+                NoAr("Duo Horizonte - Céu de Agosto", () =>
+                {
+                    telefone.Fazer("tap iniciarButton");
+                    Assert.Contains("SeekBar votacaoSeekBar 0/5", telefone.Fazer("tap avaliarButtonAction"));
+                    Assert.Contains("LinearLayout painelAvaliarMusicaLayout [gone]", telefone.Fazer("tap enviarAvaliacaoButton"));
+                    Assert.DoesNotContain(servidor.Avaliacoes, a => a.Ouvinte == ouvinte);
+
+                    telefone.Fazer("tap avaliarButtonAction", "type votacaoSeekBar 4");
+                    var tela = telefone.Fazer("tap enviarAvaliacaoButton");
+                    Assert.Contains("TextView textoMensagemTextView \"Obrigado pela sua avaliação\"", tela);
+                    Assert.Contains("Button avaliarButtonAction \"Avaliar\" [apagado]", tela);
+                    Assert.Contains(servidor.Avaliacoes, a => a.Ouvinte == ouvinte && a.Musica == "Céu de Agosto" && a.Nota == 4);
+                });
+            }
+        }
+
+        [Fact]
+        public void CompartilharEnviaAMusicaPeloAppEscolhido()
+        {
+            using (var telefone = new Telefone(ajustes: new Dictionary<string, string>
+            {
+                { "RADIO_DEVICE_PACKAGES", "com.android.vending,com.android.chrome,com.google.android.gm,com.twitter.android" },
+            }))
+            {
+                NoAr("Trio Candeia - Chão Batido", () =>
+                {
+                    telefone.Fazer("tap iniciarButton");
+                    Assert.Contains("-- popup: 1. E-mail  2. Facebook  3. Twitter", telefone.Fazer("tap noArShareButton"));
+                    Assert.Contains("-- enviado: Intent { act=android.intent.action.SENDTO dat=mailto: subject=\"Chão Batido #Estação Aurora\" text=\"CURTINDO Chão Batido - Trio Candeia #Estação Aurora",
+                        telefone.Fazer("item popup 1"));
+                    telefone.Fazer("back", "tap noArShareButton");
+                    Assert.Contains("-- enviado: Intent { act=android.intent.action.SEND typ=text/plain pkg=com.twitter.android", telefone.Fazer("item popup 3"));
+                    telefone.Fazer("back", "tap noArShareButton");
+                    Assert.Contains("WebView facebookWebView https://www.facebook.com/dialog/oauth?client_id=", telefone.Fazer("item popup 2"));
+                });
+            }
+        }
+
+        [Fact]
+        public void VoltarSemTocarVaiParaATelaInicialETocandoFechaOPlayer()
+        {
+            using (var telefone = new Telefone())
+            {
+                Assert.StartsWith("== tela inicial do telefone", telefone.Fazer("back"));
+                Assert.StartsWith("== MainView", telefone.Fazer("open"));
+                telefone.Fazer("tap iniciarButton");
+                var tela = telefone.Fazer("back");
+                Assert.StartsWith("== tela inicial do telefone", tela);
+                Assert.DoesNotContain("-- som:", tela);
+            }
+        }
+
+        /// <summary>
+        /// Media buttons, the notification's actions and the audio focus act on the player with
+        /// the app in the background.
+        /// </summary>
+        [Fact]
+        public void PlayerObedeceDeForaDoApp()
+        {
+            using (var telefone = new Telefone())
+            {
+                telefone.Fazer("tap iniciarButton", "type volumeSeekBar 80");
+                telefone.Fazer("home");
+                Assert.DoesNotContain("-- som:", telefone.Fazer("media playpause"));
+                Assert.Contains("volume 80%", telefone.Fazer("media playpause"));
+                Assert.DoesNotContain("-- som:", telefone.Fazer("media stop"));
+                Assert.Contains("-- som:", telefone.Fazer("media play"));
+                Assert.Contains("ações: Iniciar", telefone.Fazer("notification 1 Parar"));
+                Assert.Contains("ações: Parar", telefone.Fazer("notification 1 Iniciar"));
+                Assert.Contains("volume 0%", telefone.Fazer("focus transient"));
+                Assert.Contains("volume 10%", telefone.Fazer("focus duck"));
+                Assert.Contains("volume 100%", telefone.Fazer("focus gain"));
+                Assert.DoesNotContain("-- som:", telefone.Fazer("focus loss"));
+                Assert.DoesNotContain("!! erro", telefone.Tela);
+            }
+        }
+
+        /// <summary>
+        /// While buffering only stop is offered; stopped, only play; playing, stop, share and
+        /// voting while the song on air is not rated yet.
+        /// </summary>
+        [Fact]
+        public void AcoesSeguemOEstadoDoPlayer()
+        {
+            Conta.AbrirSessaoAsync().GetAwaiter().GetResult();
+            var player = new Radio.App.ViewModels.MainViewModel();
+            player.NoAr = new Radio.App.Model.NoAr { Musica = new Radio.App.Model.Musica { Titulo = "Céu de Agosto" } };
+
+            player.PlayerState = Radio.App.Plugins.Media.MediaPlayerState.Buffering;
+            player.AtualizarAcoesDisponiveis();
+            Assert.Equal((false, true, true, false, false), (player.AcaoIniciarPlayerDisponivel, player.AcaoPararPlayerDisponivel, player.ProgressoBufferVisivel, player.AcaoCompatilharDisponivel, player.AcaoVotarDisponivel));
+
+            player.PlayerState = Radio.App.Plugins.Media.MediaPlayerState.Tocando;
+            player.AtualizarAcoesDisponiveis();
+            Assert.Equal((false, true, false, true, true), (player.AcaoIniciarPlayerDisponivel, player.AcaoPararPlayerDisponivel, player.ProgressoBufferVisivel, player.AcaoCompatilharDisponivel, player.AcaoVotarDisponivel));
+
+            player.NoAr.Musica.AvaliacaoRealizada = true;
+            player.AtualizarAcoesDisponiveis();
+            Assert.False(player.AcaoVotarDisponivel);
+
+            player.PlayerState = Radio.App.Plugins.Media.MediaPlayerState.Parado;
+            player.AtualizarAcoesDisponiveis();
+            Assert.Equal((true, false, false, false, false), (player.AcaoIniciarPlayerDisponivel, player.AcaoPararPlayerDisponivel, player.ProgressoBufferVisivel, player.AcaoCompatilharDisponivel, player.AcaoVotarDisponivel));
+        }
+    }
+}
