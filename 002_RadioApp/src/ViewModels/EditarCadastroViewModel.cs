@@ -29,7 +29,7 @@ namespace Radio.App.ViewModels
             PreenchimentoEnderecoRequerido = true;
             Ouvinte = new Model.Ouvinte();
             Ouvinte.AceitaEmailsPromocionais = Sessao.Ouvinte.AceitaEmailsPromocionais;
-            Ouvinte.AceitaNewsletter = Sessao.Ouvinte.AceitaEmailsPromocionais;
+            Ouvinte.AceitaNewsletter = Sessao.Ouvinte.AceitaNewsletter;
             Ouvinte.Apelido = Sessao.Ouvinte.Apelido;
             Ouvinte.Bairro = Sessao.Ouvinte.Bairro;
             Ouvinte.Cep = Sessao.Ouvinte.Cep;
