@@ -122,9 +122,9 @@ namespace Radio.App.Services
                 {
                     if (retorno.Codigo == 200 && retorno.Detalhe != null && retorno.Detalhe.Count() > 0 && retorno.Detalhe.Count() > 0)
                     {
-                        // Unlike requests, the stored list is replaced by only the newly fetched
-                        // ratings, not merged with the cache.
-                        var distintinct = retorno.Detalhe.Distinct(new MusicaAvaliadaDistinctComparer());
+                        // As with requests, the newly fetched ratings are merged with the cached
+                        // ones, which the server sends no more.
+                        var distintinct = (lista ?? new List<MusicaAvaliada>()).Concat(retorno.Detalhe).Distinct(new MusicaAvaliadaDistinctComparer());
                         var ordered = distintinct.OrderByDescending(m => m.Data);
                         UpdateAll(ordered);
                     }
