@@ -13,7 +13,7 @@ namespace Radio.App.Droid.Plugins.Notification
     {
         public void Remover(string chave)
         {
-            
+            NotificationManagerCompat.From(Application.Context).Cancel(chave, 0);
         }
 
         public void Criar(string chave, DateTime dataExecucao, string titulo, string mensagem)
@@ -25,9 +25,12 @@ namespace Radio.App.Droid.Plugins.Notification
             .SetSmallIcon(Resource.Drawable.Icon)
             .SetContentText(mensagem);
 
-            builder.SetWhen(Int64.Parse(dataExecucao.ToString("yyyyMMddHHmmssfff")));
+            builder.SetWhen(new DateTimeOffset(dataExecucao).ToUnixTimeMilliseconds());
             // Only the sound and vibration defaults are requested, not lights.
             builder.SetDefaults((int)NotificationDefaults.Sound | (int)NotificationDefaults.Vibrate);
+
+            // Posted under its key, so Remover takes it away.
+            NotificationManagerCompat.From(Application.Context).Notify(chave, 0, builder.Build());
         }
     }
 }
