@@ -23,7 +23,11 @@ namespace MvvmCross.Binding.Droid
     {
         private readonly object _fonte;
         private readonly List<Vinculo> _vinculos = new List<Vinculo>();
-        private bool _escrevendo;
+        /// <summary>
+        /// The binding carrying a value now, so the view's or the source's echo of it is not
+        /// carried back.
+        /// </summary>
+        private Vinculo _emCurso;
 
         public MvxBinder(XElement layout, View raiz, object fonte)
         {
@@ -116,11 +120,12 @@ namespace MvvmCross.Binding.Droid
 
         private void Atualizar(Vinculo vinculo)
         {
-            if (_escrevendo)
+            if (vinculo == _emCurso)
                 return;
 
             var valor = Ler(vinculo.Caminho);
-            _escrevendo = true;
+            var anterior = _emCurso;
+            _emCurso = vinculo;
             try
             {
                 switch (vinculo.Alvo)
@@ -147,7 +152,7 @@ namespace MvvmCross.Binding.Droid
             }
             finally
             {
-                _escrevendo = false;
+                _emCurso = anterior;
             }
         }
 
@@ -166,7 +171,7 @@ namespace MvvmCross.Binding.Droid
 
         private void Escrever(Vinculo vinculo, object valor)
         {
-            if (_escrevendo)
+            if (vinculo == _emCurso)
                 return;
 
             var objeto = Ler(vinculo.Caminho.Take(vinculo.Caminho.Length - 1).ToArray());
@@ -175,14 +180,15 @@ namespace MvvmCross.Binding.Droid
                 return;
 
             var tipo = Nullable.GetUnderlyingType(propriedade.PropertyType) ?? propriedade.PropertyType;
-            _escrevendo = true;
+            var anterior = _emCurso;
+            _emCurso = vinculo;
             try
             {
                 propriedade.SetValue(objeto, Convert.ChangeType(valor, tipo, CultureInfo.InvariantCulture));
             }
             finally
             {
-                _escrevendo = false;
+                _emCurso = anterior;
             }
         }
 
