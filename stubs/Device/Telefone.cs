@@ -25,11 +25,12 @@ namespace Dispositivo
     public sealed class Telefone
     {
         public const string Comandos = "open | tap ID | type ID TEXTO | check ID | item ID|popup N | back | home | media play|pause|playpause|stop|hook"
-            + " | notification N [tap|dismiss|AÇÃO] | push CHAVE=VALOR | focus gain|loss|transient|duck | url ENDEREÇO | wait SEGUNDOS | quit";
+            + " | notification N [tap|dismiss|AÇÃO] | push CHAVE=VALOR | focus gain|loss|transient|duck | url ENDEREÇO | log | wait SEGUNDOS | quit";
 
         private int _enviadosMostrados;
         private int _errosMostrados;
         private int _publicacoesMostradas;
+        private int _registroMostrado;
 
         public Telefone(Aparelho aparelho)
         {
@@ -60,6 +61,7 @@ namespace Dispositivo
                     case "push": NaTela(() => Push(linha.Trim().Substring(4).Trim())); break;
                     case "focus": NaTela(() => Foco(partes[1])); break;
                     case "url": NaTela(() => Primeira<WebView>(Sistema.Topo?.Conteudo).Navegar(partes[1])); break;
+                    case "log": return Registro() + Tela();
                     case "wait": Thread.Sleep((int)(double.Parse(partes[1], CultureInfo.InvariantCulture) * 1000)); break;
                     default: throw new ComandoInvalido("comandos: " + Comandos);
                 }
@@ -231,6 +233,20 @@ namespace Dispositivo
             };
             var dono = Sistema.DonoFocoAudio ?? throw new ComandoInvalido("nenhum app tem o foco de áudio");
             dono.OnAudioFocusChange(focos[mudanca]);
+        }
+
+        /// <summary>
+        /// What the app wrote to its log since the last time it was shown.
+        /// </summary>
+        private string Registro()
+        {
+            var registro = new StringBuilder();
+            lock (Sistema.Registro)
+            {
+                for (; _registroMostrado < Sistema.Registro.Count; _registroMostrado++)
+                    registro.AppendLine("-- log: " + Sistema.Registro[_registroMostrado]);
+            }
+            return registro.ToString();
         }
 
         public string Tela()
