@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using RadioApi;
 using Xunit;
 
@@ -16,9 +17,9 @@ namespace Radio.App.Tests
         /// <summary>
         /// A listener signed up on the server and logged in on the phone, back on the player.
         /// </summary>
-        internal static string Entrar(Telefone telefone)
+        internal static async Task<string> EntrarAsync(Telefone telefone)
         {
-            var email = Conta.CadastrarEEntrarAsync().GetAwaiter().GetResult();
+            var email = await Conta.CadastrarEEntrarAsync();
             telefone.Fazer("tap menuButton", "tap meuPerfilButton", "type usuarioEditText " + email, "type senhaEditText " + Conta.Senha);
             Assert.StartsWith("== PerfilView", telefone.Fazer("tap entrarButton"));
             Assert.StartsWith("== MainView", telefone.Fazer("back"));
@@ -44,12 +45,12 @@ namespace Radio.App.Tests
         }
 
         [Fact]
-        public void TocaParaEContaOTempoOuvido()
+        public async Task TocaParaEContaOTempoOuvido()
         {
             var servidor = Servidor.Iniciar();
             using (var telefone = new Telefone())
             {
-                var email = Entrar(telefone);
+                var email = await EntrarAsync(telefone);
                 var ouvinte = servidor.Ouvintes.First(o => o.Email == email).Id;
 
                 var tela = telefone.Fazer("tap iniciarButton");
@@ -162,7 +163,7 @@ namespace Radio.App.Tests
         }
 
         [Fact]
-        public void AvaliarPedeLoginDepoisGuardaANotaUmaVez()
+        public async Task AvaliarPedeLoginDepoisGuardaANotaUmaVez()
         {
             var servidor = Servidor.Iniciar();
             using (var telefone = new Telefone())
@@ -170,7 +171,7 @@ namespace Radio.App.Tests
                 Assert.StartsWith("== LoginView", telefone.Fazer("tap avaliarButtonAction"));
                 telefone.Fazer("back");
 
-                var email = Entrar(telefone);
+                var email = await EntrarAsync(telefone);
                 var ouvinte = servidor.Ouvintes.First(o => o.Email == email).Id;
                 NoAr("Duo Horizonte - Céu de Agosto", () =>
                 {
@@ -254,9 +255,9 @@ namespace Radio.App.Tests
         /// voting while the song on air is not rated yet.
         /// </summary>
         [Fact]
-        public void AcoesSeguemOEstadoDoPlayer()
+        public async Task AcoesSeguemOEstadoDoPlayer()
         {
-            Conta.AbrirSessaoAsync().GetAwaiter().GetResult();
+            await Conta.AbrirSessaoAsync();
             var player = new Radio.App.ViewModels.MainViewModel();
             player.NoAr = new Radio.App.Model.NoAr { Musica = new Radio.App.Model.Musica { Titulo = "Céu de Agosto" } };
 

@@ -407,6 +407,32 @@ namespace Radio.App.Tests
             Assert.Equal(new[] { "Luz da Manhã" }, (await musicas.ObterAvaliacoesAsync(5, true, Conta.Nenhum)).Detalhe.Select(m => m.Musica));
             Assert.Equal(new[] { "Céu de Agosto" }, (await musicas.ObterAvaliacoesAsync(3, false, Conta.Nenhum)).Detalhe.Select(m => m.Musica));
         }
+
+        /// <summary>
+        /// The server sends the ratings from the newest cached day on; older ones stay cached.
+        /// </summary>
+        [Fact]
+        public async Task AvaliacoesDeOutroDiaContinuamGuardadas()
+        {
+            var servidor = Servidor.Iniciar();
+            await Conta.CadastrarEEntrarAsync();
+            new LocalStorageService().ClearList<MusicaAvaliada>();
+            var musicas = Mvx.Resolve<IMusicaService>();
+
+            servidor.Agora = () => DateTime.Now.AddDays(-1);
+            try
+            {
+                await musicas.AvaliarAsync(new Musica { Titulo = "Luz da Manhã", Artista = "Banda Maré Alta" }, 5, Conta.Nenhum);
+            }
+            finally
+            {
+                servidor.Agora = () => DateTime.Now;
+            }
+            await musicas.AvaliarAsync(new Musica { Titulo = "Chão Batido", Artista = "Trio Candeia" }, 5, Conta.Nenhum);
+
+            await musicas.ObterAvaliacoesAsync(5, true, Conta.Nenhum);
+            Assert.Equal(new[] { "Chão Batido", "Luz da Manhã" }, (await musicas.ObterAvaliacoesAsync(5, true, Conta.Nenhum)).Detalhe.Select(m => m.Musica));
+        }
     }
 
     public class AoVivoServiceTests
