@@ -131,6 +131,8 @@ namespace Radio.App.Tests
             var email = await Conta.CadastrarEEntrarAsync();
             var ouvinte = servidor.Ouvintes.Single(o => o.Email == email);
             ouvinte.Dados["SexoMasculino"] = true;
+            ouvinte.Dados["AceitaNewsletter"] = false;
+            ouvinte.Dados["AceitaEmailsPromocionais"] = true;
             ouvinte.Dados["DataNascimento"] = DateTime.Today.AddYears(-20).AddDays(1).ToString("s");
             servidor.Audicoes[(ouvinte.Id, DateTime.Today)] = 3725;
 
@@ -149,7 +151,7 @@ namespace Radio.App.Tests
                 Assert.Contains("\"- Senha atual inválida;\"", telefone.Fazer("tap salvarButton"));
                 telefone.Fazer("tap cancelarPainelButton", "type senhaAtualEditText " + Conta.Senha);
                 Assert.Contains("nomeTextView \"Fulano Editado\"", telefone.Fazer("tap salvarButton"));
-                Assert.Equal("Fulano Editado", (string)ouvinte.Dados["Nome"]);
+                Assert.Equal(("Fulano Editado", false), ((string)ouvinte.Dados["Nome"], (bool)ouvinte.Dados["AceitaNewsletter"]));
 
                 var sessoes = servidor.Sessoes.Count;
                 Assert.StartsWith("== LoginView", telefone.Fazer("tap logoutButton"));

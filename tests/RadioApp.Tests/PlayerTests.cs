@@ -117,8 +117,9 @@ namespace Radio.App.Tests
         }
 
         /// <summary>
-        /// A new song invites to rate it 8 days after the last invite (7 are not enough), and to
-        /// share it 10 days after; one invite at a time, and only while voting is open.
+        /// The player invites to ask for a song 6 days after the last invite; a new song invites
+        /// to rate it 8 days after the last invite (7 are not enough), and to share it 10 days
+        /// after; one invite at a time.
         /// </summary>
         [Fact]
         public void ConvitesDaMusicaSeguemSeusDias()
@@ -128,6 +129,13 @@ namespace Radio.App.Tests
                 pasta = telefone.Pasta;
 
             {
+                InicioTests.Guardar(pasta, "LAST-MUSIC-ASK-REMINDER", DateTime.Now.Date.AddDays(-6));
+                using (var outro = new Telefone(pasta))
+                {
+                    Assert.Contains("\"Qual música gostaria de ouvir? Clique no menu ao lado do logo da rádio e peça sua música.\"", outro.Tela);
+                    Assert.StartsWith("== LoginView", outro.Fazer("tap continuarPainelButton"));
+                }
+
                 foreach (var (avaliar, compartilhar, convite) in new[]
                 {
                     (7, 9, (string)null),
