@@ -540,14 +540,7 @@ namespace Android.App
 
         public Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; }
 
-        public bool IsFinishing { get; private set; }
-
         internal bool SemHistorico { get; private set; }
-
-        public string Rotulo
-        {
-            get { return GetType().GetCustomAttribute<ActivityAttribute>()?.Label ?? GetType().Name; }
-        }
 
         public LayoutInflater LayoutInflater
         {
@@ -584,7 +577,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             Sistema.Sistema.Finish(this);
         }
 

@@ -889,7 +889,6 @@ namespace Android.Graphics
     /// </summary>
     public class Bitmap : Java.Lang.Object
     {
-        public int Tamanho { get; set; }
     }
 
     public static class BitmapFactory
@@ -912,7 +911,7 @@ namespace Android.Graphics
 
         public static Task<Bitmap> DecodeByteArrayAsync(byte[] data, int offset, int length, Options opts)
         {
-            return Task.FromResult(opts != null && opts.InJustDecodeBounds ? null : new Bitmap { Tamanho = length });
+            return Task.FromResult(opts != null && opts.InJustDecodeBounds ? null : new Bitmap());
         }
     }
 }

@@ -58,11 +58,6 @@ namespace MvvmCross.Droid.Platform
 
         internal MvxAndroidSetup Setup { get; private set; }
 
-        internal static MvxAndroidSetupSingleton Instancia
-        {
-            get { return _instancia; }
-        }
-
         public static MvxAndroidSetupSingleton EnsureSingletonAvailable(Context applicationContext)
         {
             if (_instancia == null)
