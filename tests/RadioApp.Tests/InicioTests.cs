@@ -22,6 +22,7 @@ namespace Radio.App.Tests
                 Assert.StartsWith("== MainView", telefone.Tela);
                 Assert.Contains("nomeRadioTextView \"Estação Aurora\"", telefone.Tela);
                 Assert.Contains("Button iniciarButton \"Iniciar\"", telefone.Tela);
+                Assert.Contains("-- tags: cidade=São Paulo, device=inicio-sessao, estado=SP, pais=BR, postal=01310-100", telefone.Tela);
                 Assert.Contains(servidor.Sessoes.Values, s => s.Dispositivo == "inicio-sessao" && s.Ouvinte == null);
                 Assert.DoesNotContain("!! erro", telefone.Tela);
             }
