@@ -87,16 +87,17 @@ namespace Radio.App.ViewModels
         {
             Mvx.Resolve<IAnalyticsService>().SendView("APP/MEU-PERFIL");
 
-            Ouvinte = Sessao.Ouvinte;
+            // A missing phone is shown as "-" on a copy of the session's listener, which keeps
+            // its empty phone.
+            var ouvinte = Sessao.Ouvinte.ToJson().ToObject<Ouvinte>();
+            if (string.IsNullOrEmpty(ouvinte.Telefone))
+            {
+                ouvinte.Telefone = "-";
+            }
+
+            Ouvinte = ouvinte;
             Data = DateTime.Now.Date;
             TotalAudicao = "00m00s de programação";
-
-            // A missing phone is shown as "-"; this writes into the session's listener object
-            // itself, not a copy held by this view model.
-            if (string.IsNullOrEmpty(Ouvinte.Telefone))
-            {
-                Ouvinte.Telefone = "-";
-            }
 
             // The placeholder "00m00s" stays on screen if this call fails.
             var respostaAudicao = await Mvx.Resolve<IAppService>().ObterAudicaoAsync(Data, TaskToken);
