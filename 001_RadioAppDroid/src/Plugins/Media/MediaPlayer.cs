@@ -115,7 +115,7 @@ namespace Radio.App.Droid.Plugins.Media
             MvvmCross.Droid.Platform.MvxAndroidSetupSingleton.EnsureSingletonAvailable(this.ApplicationContext)
                                 .EnsureInitialized();
 
-            _aoVivoService = new AoVivoService();
+            _aoVivoService = Mvx.Resolve<IAoVivoService>();
 
             notificationManager = NotificationManagerCompat.From(ApplicationContext);
         }
@@ -435,7 +435,7 @@ namespace Radio.App.Droid.Plugins.Media
             }
 
             // Only index 0 exists because a single action is added.
-            mediaStyle.SetShowActionsInCompactView(new int[] { 0, 1, 2 });
+            mediaStyle.SetShowActionsInCompactView(new int[] { 0 });
 
             var notification = notificationBuilder.Build();
             if (ongoing)
