@@ -74,6 +74,7 @@ namespace Radio.App.Droid.Views
         private Button PedidosMusicaButton => FindViewById<Button>(Resource.Id.pedidosMusicaButton);
         private Button PoliticasPrivacidadeButton => FindViewById<Button>(Resource.Id.politicasPrivacidadeButton);
         private Button SobreButton => FindViewById<Button>(Resource.Id.sobreButton);
+        private Button TermosUsoButton => FindViewById<Button>(Resource.Id.termosUsoButton);
 
         #endregion
 
@@ -134,6 +135,7 @@ namespace Radio.App.Droid.Views
             PedidosMusicaButton.Click -= FecharMenuButton_Click;
             PoliticasPrivacidadeButton.Click -= FecharMenuButton_Click;
             SobreButton.Click -= FecharMenuButton_Click;
+            TermosUsoButton.Click -= FecharMenuButton_Click;
 
             // ViewModel
             ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
@@ -182,6 +184,7 @@ namespace Radio.App.Droid.Views
             PedidosMusicaButton.Click += FecharMenuButton_Click;
             PoliticasPrivacidadeButton.Click += FecharMenuButton_Click;
             SobreButton.Click += FecharMenuButton_Click;
+            TermosUsoButton.Click += FecharMenuButton_Click;
 
             // ViewModel
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
