@@ -66,7 +66,9 @@ namespace Radio.App.Tests
 
                 PlayerTests.NoAr("Clara Serena - Estrada de Terra", () =>
                 {
-                    telefone.Fazer("back", "tap iniciarButton", "tap noArShareButton");
+                    telefone.Fazer("back", "tap iniciarButton");
+                    telefone.EsperarAte("TextView tituloTextView \"Estrada de Terra\"");
+                    telefone.Fazer("tap noArShareButton");
                     Assert.Contains("-- facebook: 100001: CURTINDO Estrada de Terra - Clara Serena #Estação Aurora", telefone.Fazer("item popup 2"));
                 });
             }
@@ -141,16 +143,20 @@ namespace Radio.App.Tests
                 telefone.Fazer("tap menuButton", "tap meuPerfilButton", "type usuarioEditText " + email, "type senhaEditText " + Conta.Senha);
                 var tela = telefone.Fazer("tap entrarButton");
                 Assert.Contains("emailTextView \"" + email + "\"", tela);
+                Assert.Contains("telefoneTextView \"-\"", tela);
                 Assert.Contains("totalAudicaoTextView \"62m05s de programação\"", tela);
                 Assert.Contains("faixa-etaria=16-25", tela);
                 Assert.Contains("sexo=masculino", tela);
 
-                telefone.Fazer("tap editarButton", "type nomeEditText Fulano Editado", "type telefoneEditText 11987654321");
+                // A listener with no phone saves the edit with the phone left empty.
+                telefone.Fazer("tap editarButton", "type nomeEditText Fulano Editado");
                 Assert.Contains("\"- Digite a Senha atual para continuar;\"", telefone.Fazer("tap salvarButton"));
                 telefone.Fazer("tap cancelarPainelButton", "type senhaAtualEditText outra");
                 Assert.Contains("\"- Senha atual inválida;\"", telefone.Fazer("tap salvarButton"));
                 telefone.Fazer("tap cancelarPainelButton", "type senhaAtualEditText " + Conta.Senha);
-                Assert.Contains("nomeTextView \"Fulano Editado\"", telefone.Fazer("tap salvarButton"));
+                tela = telefone.Fazer("tap salvarButton");
+                Assert.Contains("nomeTextView \"Fulano Editado\"", tela);
+                Assert.Contains("telefoneTextView \"-\"", tela);
                 Assert.Equal(("Fulano Editado", false), ((string)ouvinte.Dados["Nome"], (bool)ouvinte.Dados["AceitaNewsletter"]));
 
                 var sessoes = servidor.Sessoes.Count;

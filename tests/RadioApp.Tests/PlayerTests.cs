@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -53,22 +54,30 @@ namespace Radio.App.Tests
                 var email = await EntrarAsync(telefone);
                 var ouvinte = servidor.Ouvintes.First(o => o.Email == email).Id;
 
-                var tela = telefone.Fazer("tap iniciarButton");
-                Assert.Contains("Button pararButton \"Parar\"", tela);
-                Assert.Contains("Button iniciarButton [gone]", tela);
-                Assert.Contains("-- som: " + servidor.UrlBase + "aovivo/stream volume 100%", tela);
-                Assert.Matches("-- notificação 1: .* \\[em andamento\\] ações: Parar", tela);
+                NoAr("Duo Horizonte - Céu de Agosto", () =>
+                {
+                    // What is counted lies within what the test saw go by.
+                    var relogio = Stopwatch.StartNew();
+                    var tela = telefone.Fazer("tap iniciarButton");
+                    Assert.Contains("Button pararButton \"Parar\"", tela);
+                    Assert.Contains("Button iniciarButton [gone]", tela);
+                    Assert.Contains("-- som: " + servidor.UrlBase + "aovivo/stream volume 100%", tela);
+                    Assert.Matches("-- notificação 1: .* \\[em andamento\\] ações: Parar", tela);
 
-                tela = telefone.Fazer("wait 2", "tap pararButton");
-                Assert.Contains("Button iniciarButton \"Iniciar\"", tela);
-                Assert.DoesNotContain("-- som:", tela);
-                Assert.Matches("-- notificação 1: \"[^\"]+\" \"[^\"]+\" ações: Iniciar", tela);
-                Assert.InRange(servidor.Audicoes[(ouvinte, DateTime.Today)], 2, 3);
+                    telefone.Fazer("wait 2");
+                    telefone.EsperarAte("-- notificação 1: \"Céu de Agosto\" \"Duo Horizonte\"");
+                    tela = telefone.Fazer("tap pararButton");
+                    Assert.Contains("Button iniciarButton \"Iniciar\"", tela);
+                    Assert.DoesNotContain("-- som:", tela);
+                    Assert.Contains("-- notificação 1: \"Céu de Agosto\" \"Duo Horizonte\" ações: Iniciar", tela);
+                    Assert.InRange(servidor.Audicoes[(ouvinte, DateTime.Today)], 2, (int)relogio.Elapsed.TotalSeconds);
 
-                telefone.Fazer("tap iniciarButton", "wait 1", "tap pararButton");
-                Assert.InRange(servidor.Audicoes[(ouvinte, DateTime.Today)], 3, 5);
+                    telefone.Fazer("tap iniciarButton", "wait 1", "tap pararButton");
+                    Assert.InRange(servidor.Audicoes[(ouvinte, DateTime.Today)], 3, (int)relogio.Elapsed.TotalSeconds);
+                });
+                var total = servidor.Audicoes[(ouvinte, DateTime.Today)];
                 telefone.Fazer("tap menuButton");
-                Assert.Matches("totalAudicaoTextView \"00m0[3-5]s de programação\"", telefone.Fazer("tap meuPerfilButton"));
+                Assert.Contains(string.Format("totalAudicaoTextView \"{0:00}m{1:00}s de programação\"", total / 60, total % 60), telefone.Fazer("tap meuPerfilButton"));
             }
         }
 
@@ -101,14 +110,18 @@ namespace Radio.App.Tests
             {
                 NoAr("Banda Maré Alta - Luz da Manhã", () =>
                 {
-                    var tela = telefone.Fazer("tap iniciarButton");
+                    telefone.Fazer("tap iniciarButton");
+                    var tela = telefone.EsperarAte("TextView tituloTextView \"Luz da Manhã\"", "-- notificação 1: \"Luz da Manhã\"");
                     Assert.Contains("TextView tituloTextView \"Luz da Manhã\"", tela);
                     Assert.Contains("TextView lyricsTextView \"Abre a janela que o dia chegou / ", tela);
                     Assert.Contains("-- notificação 1: \"Luz da Manhã\" \"Banda Maré Alta\"", tela);
+
+                    // The player screen opened again from the notification shows the song playing.
+                    Assert.Contains("TextView tituloTextView \"Luz da Manhã\"", telefone.Fazer("home", "notification 1 tap"));
                 });
                 NoAr("Os Ventanias - Noite de São João", () =>
                 {
-                    var tela = telefone.Fazer("wait 5.5");
+                    var tela = telefone.EsperarAte("TextView tituloTextView \"Noite de São João\"", "-- notificação 1: \"Noite de São João\"");
                     Assert.Contains("TextView tituloTextView \"Noite de São João\"", tela);
                     Assert.Contains("TextView lyricsTextView [gone]", tela);
                     Assert.Contains("-- notificação 1: \"Noite de São João\" \"Os Ventanias\"", tela);
@@ -149,7 +162,8 @@ namespace Radio.App.Tests
                     {
                         NoAr("Clara Serena - Estrada de Terra", () =>
                         {
-                            var tela = outro.Fazer("tap iniciarButton");
+                            outro.Fazer("tap iniciarButton");
+                            var tela = outro.EsperarAte("TextView tituloTextView \"Estrada de Terra\"");
                             if (convite == null)
                                 Assert.Contains("LinearLayout painelMensagemLayout [gone]", tela);
                             else
@@ -184,6 +198,7 @@ namespace Radio.App.Tests
                 NoAr("Duo Horizonte - Céu de Agosto", () =>
                 {
                     telefone.Fazer("tap iniciarButton");
+                    telefone.EsperarAte("TextView tituloTextView \"Céu de Agosto\"");
                     Assert.Contains("SeekBar votacaoSeekBar 0/5", telefone.Fazer("tap avaliarButtonAction"));
                     Assert.Contains("LinearLayout painelAvaliarMusicaLayout [gone]", telefone.Fazer("tap enviarAvaliacaoButton"));
                     Assert.DoesNotContain(servidor.Avaliacoes, a => a.Ouvinte == ouvinte);
@@ -208,6 +223,7 @@ namespace Radio.App.Tests
                 NoAr("Trio Candeia - Chão Batido", () =>
                 {
                     telefone.Fazer("tap iniciarButton");
+                    telefone.EsperarAte("TextView tituloTextView \"Chão Batido\"");
                     Assert.Contains("-- popup: 1. E-mail  2. Facebook  3. Twitter", telefone.Fazer("tap noArShareButton"));
                     Assert.Contains("-- enviado: Intent { act=android.intent.action.SENDTO dat=mailto: subject=\"Chão Batido #Estação Aurora\" text=\"CURTINDO Chão Batido - Trio Candeia #Estação Aurora",
                         telefone.Fazer("item popup 1"));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -50,6 +51,18 @@ namespace Radio.App.Tests
                 _processo.StandardInput.WriteLine(comando);
                 Tela = Ler();
             }
+            return Tela;
+        }
+
+        /// <summary>
+        /// Looks at the screen again, as a user waits for something to appear, until it holds
+        /// every text or a minute has gone by; answers the last screen.
+        /// </summary>
+        public string EsperarAte(params string[] textos)
+        {
+            var espera = Stopwatch.StartNew();
+            while (!textos.All(Tela.Contains) && espera.Elapsed < TimeSpan.FromMinutes(1))
+                Fazer("wait 0.2");
             return Tela;
         }
 
