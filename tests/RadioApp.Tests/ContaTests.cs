@@ -140,8 +140,7 @@ namespace Radio.App.Tests
 
             using (var telefone = new Telefone())
             {
-                telefone.Fazer("tap menuButton", "tap meuPerfilButton", "type usuarioEditText " + email, "type senhaEditText " + Conta.Senha);
-                var tela = telefone.Fazer("tap entrarButton");
+                var tela = Conta.EntrarPeloMenu(telefone, email, "meuPerfilButton");
                 Assert.Contains("emailTextView \"" + email + "\"", tela);
                 Assert.Contains("telefoneTextView \"-\"", tela);
                 Assert.Contains("totalAudicaoTextView \"62m05s de programação\"", tela);

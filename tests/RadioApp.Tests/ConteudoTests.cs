@@ -13,18 +13,13 @@ namespace Radio.App.Tests
     /// </summary>
     public class ConteudoTests
     {
-        private static void EntrarPeloMenu(Telefone telefone, string email, string botao)
-        {
-            telefone.Fazer("tap menuButton", "tap " + botao, "type usuarioEditText " + email, "type senhaEditText " + Conta.Senha, "tap entrarButton");
-        }
-
         [Fact]
         public async Task PedidoDeMusicaValidaEEntraNaLista()
         {
             var email = await Conta.CadastrarEEntrarAsync();
             using (var telefone = new Telefone())
             {
-                EntrarPeloMenu(telefone, email, "pedidosMusicaButton");
+                Conta.EntrarPeloMenu(telefone, email, "pedidosMusicaButton");
                 Assert.StartsWith("== NovoPedidoMusicaView", telefone.Fazer("tap pedirMusicaButton"));
                 Assert.Contains("\"- Informe o nome da banda ou artísta / - Informe o nome da música\"", telefone.Fazer("tap enviarButton"));
 
@@ -48,7 +43,7 @@ namespace Radio.App.Tests
 
             using (var telefone = new Telefone())
             {
-                EntrarPeloMenu(telefone, email, "musicasFavoritasButton");
+                Conta.EntrarPeloMenu(telefone, email, "musicasFavoritasButton");
                 Assert.StartsWith("== MusicasFavoritasView", telefone.Tela);
                 Assert.Contains("[x] RadioButton nota1RadioButton", telefone.Tela);
                 Assert.DoesNotContain("1. \"", telefone.Tela);

@@ -21,8 +21,7 @@ namespace Radio.App.Tests
         internal static async Task<string> EntrarAsync(Telefone telefone)
         {
             var email = await Conta.CadastrarEEntrarAsync();
-            telefone.Fazer("tap menuButton", "tap meuPerfilButton", "type usuarioEditText " + email, "type senhaEditText " + Conta.Senha);
-            Assert.StartsWith("== PerfilView", telefone.Fazer("tap entrarButton"));
+            Assert.StartsWith("== PerfilView", Conta.EntrarPeloMenu(telefone, email, "meuPerfilButton"));
             Assert.StartsWith("== MainView", telefone.Fazer("back"));
             return email;
         }

@@ -55,6 +55,15 @@ namespace Radio.App.Tests
         }
 
         /// <summary>
+        /// Logs the listener in on the phone from the side menu's entry botao, as the user types
+        /// it; answers the screen after Entrar.
+        /// </summary>
+        public static string EntrarPeloMenu(Telefone telefone, string email, string botao)
+        {
+            return telefone.Fazer("tap menuButton", "tap " + botao, "type usuarioEditText " + email, "type senhaEditText " + Senha, "tap entrarButton");
+        }
+
+        /// <summary>
         /// Changes a record the services keep in the local cache, e.g. to make it old.
         /// </summary>
         public static void MudarCache<T>(Action<T> mudar)

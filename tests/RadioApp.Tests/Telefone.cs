@@ -19,7 +19,8 @@ namespace Radio.App.Tests
 
         public Telefone(string pasta = null, IDictionary<string, string> ajustes = null)
         {
-            var servidor = Servidor.Iniciar();
+            // The phone inherits the server's URLs that Servidor sets in this process.
+            Servidor.Iniciar();
             Pasta = pasta ?? Path.Combine(Path.GetTempPath(), "radioapp-telefone-" + Guid.NewGuid().ToString("N"));
 
             var inicio = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Device.dll") + "\"")
@@ -29,9 +30,6 @@ namespace Radio.App.Tests
                 UseShellExecute = false,
                 StandardOutputEncoding = Encoding.UTF8,
             };
-            inicio.Environment["RADIO_API_URL"] = servidor.UrlBase;
-            inicio.Environment["RADIO_GEOCODE_URL"] = servidor.UrlBase + "geocode/xml";
-            inicio.Environment["RADIO_ITUNES_URL"] = servidor.UrlBase + "itunes/lookup";
             inicio.Environment["RADIO_DEVICE_DATA"] = Pasta;
             foreach (var ajuste in ajustes ?? new Dictionary<string, string>())
                 inicio.Environment[ajuste.Key] = ajuste.Value;
