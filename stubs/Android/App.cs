@@ -778,15 +778,11 @@ namespace Android.App
 
         public string Texto { get; set; }
 
-        public string Info { get; set; }
-
         public bool EmAndamento { get; set; }
 
         public bool CancelarAoTocar { get; set; }
 
         public long Quando { get; set; }
-
-        public int Padroes { get; set; }
 
         public PendingIntent IntentConteudo { get; set; }
 

@@ -199,7 +199,7 @@ namespace Android.Support.V4.App
             public Builder SetStyle(Style style) { return this; }
             public Builder SetContentTitle(string title) { _notificacao.Titulo = title; return this; }
             public Builder SetContentText(string text) { _notificacao.Texto = text; return this; }
-            public Builder SetContentInfo(string info) { _notificacao.Info = info; return this; }
+            public Builder SetContentInfo(string info) { return this; }
             public Builder SetSmallIcon(int icon) { return this; }
             public Builder SetLargeIcon(Bitmap icon) { return this; }
             public Builder SetContentIntent(PendingIntent intent) { _notificacao.IntentConteudo = intent; return this; }
@@ -209,7 +209,7 @@ namespace Android.Support.V4.App
             public Builder SetOngoing(bool ongoing) { _notificacao.EmAndamento = ongoing; return this; }
             public Builder SetVisibility(int visibility) { return this; }
             public Builder SetWhen(long when) { _notificacao.Quando = when; return this; }
-            public Builder SetDefaults(int defaults) { _notificacao.Padroes = defaults; return this; }
+            public Builder SetDefaults(int defaults) { return this; }
 
             public Builder AddAction(Action action)
             {
@@ -381,7 +381,7 @@ namespace Android.Support.V4.Media.Session
 
     /// <summary>
     /// Keeps the playback state and metadata its controllers read; media buttons reach the app
-    /// through its receiver, so the callback is only kept.
+    /// through its receiver, so the callback is not called.
     /// </summary>
     public class MediaSessionCompat : Java.Lang.Object
     {
@@ -397,8 +397,6 @@ namespace Android.Support.V4.Media.Session
 
         public bool Active { get; set; }
 
-        public Callback Retorno { get; private set; }
-
         public Java.Lang.Object RemoteControlClient
         {
             get { return null; }
@@ -410,7 +408,6 @@ namespace Android.Support.V4.Media.Session
 
         public void SetCallback(Callback callback)
         {
-            Retorno = callback;
         }
 
         public void SetFlags(int flags)

@@ -510,8 +510,7 @@ namespace Android.Sistema
 
         public static string NomeDoRecurso(int id)
         {
-            var recurso = Aplicativo.GetTypes().First(t => t.Name == "Resource" && t.DeclaringType == null);
-            return recurso.GetNestedTypes()
+            return Recurso().GetNestedTypes()
                 .SelectMany(t => t.GetFields())
                 .Where(f => f.FieldType == typeof(int) && (int)f.GetValue(null) == id)
                 .Select(f => f.Name)
@@ -520,8 +519,12 @@ namespace Android.Sistema
 
         private static Type ClasseDoRecurso(string tipo)
         {
-            var recurso = Aplicativo.GetTypes().First(t => t.Name == "Resource" && t.DeclaringType == null);
-            return recurso.GetNestedTypes().FirstOrDefault(t => string.Equals(t.Name, tipo, StringComparison.OrdinalIgnoreCase));
+            return Recurso().GetNestedTypes().FirstOrDefault(t => string.Equals(t.Name, tipo, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static Type Recurso()
+        {
+            return Aplicativo.GetTypes().First(t => t.Name == "Resource" && t.DeclaringType == null);
         }
     }
 }

@@ -129,34 +129,15 @@ namespace MvvmCross.Core.ViewModels
         }
     }
 
-    public class MvxCommand : ICommand
+    public class MvxCommand : MvxCommand<object>
     {
-        private readonly Action _execute;
-
-        public MvxCommand(Action execute)
+        public MvxCommand(Action execute) : base(_ => execute())
         {
-            _execute = execute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { }
-            remove { }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return true;
-        }
-
-        public void Execute(object parameter)
-        {
-            _execute();
         }
 
         public void Execute()
         {
-            _execute();
+            Execute(null);
         }
     }
 

@@ -127,9 +127,7 @@ namespace RadioApi
 
     public sealed class SessaoApi
     {
-        public string Token { get; set; }
         public string Dispositivo { get; set; }
-        public DateTime Inicio { get; set; }
 
         /// <summary>
         /// Null for an anonymous session.

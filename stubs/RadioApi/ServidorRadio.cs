@@ -199,15 +199,9 @@ namespace RadioApi
 
         private string NovaSessao(Chamada chamada, Cadastro ouvinte)
         {
-            var sessao = new SessaoApi
-            {
-                Token = Guid.NewGuid().ToString("N"),
-                Dispositivo = chamada.Contexto.Request.Headers["device"].ToString(),
-                Inicio = Agora(),
-                Ouvinte = ouvinte
-            };
-            Sessoes[sessao.Token] = sessao;
-            return sessao.Token;
+            var token = Guid.NewGuid().ToString("N");
+            Sessoes[token] = new SessaoApi { Dispositivo = chamada.Contexto.Request.Headers["device"].ToString(), Ouvinte = ouvinte };
+            return token;
         }
 
         private static Resposta Ok(object detalhe, string texto = null)
