@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Sistema;
+using Radio.App.Model;
+using Radio.App.ViewModels;
 using Xunit;
 
 namespace Radio.App.Tests
@@ -12,9 +15,12 @@ namespace Radio.App.Tests
     /// </summary>
     public class ContaTests
     {
+        /// <summary>
+        /// With capitals, as a phone's keyboard often types them.
+        /// </summary>
         private static string NovoEmail()
         {
-            return "fone-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@exemplo.example";
+            return "Fone-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@Exemplo.example";
         }
 
         /// <summary>
@@ -164,6 +170,18 @@ namespace Radio.App.Tests
                 telefone.Fazer("back", "tap menuButton");
                 Assert.StartsWith("== LoginView", telefone.Fazer("tap meuPerfilButton"));
             }
+
+            // A listening-time call that answers null (the screen was left) keeps the placeholder;
+            // on the phone's main thread an exception would stop the app.
+            Sessao.Ouvinte = new Ouvinte { Nome = "Fulano" };
+            var perfil = new PerfilViewModel();
+            perfil.CancelarTarefaEmExecucao();
+            var erros = Sistema.Erros.Count;
+            var laco = new LacoPrincipal();
+            laco.Executar(perfil.Start);
+            laco.EsperarOcioso();
+            Assert.Equal(erros, Sistema.Erros.Count);
+            Assert.Equal("00m00s de programação", perfil.TotalAudicao);
         }
 
         [Fact]
@@ -179,6 +197,9 @@ namespace Radio.App.Tests
                 telefone.Fazer("tap recuperarSenhaButton", "type emailEditText " + email);
                 Assert.Contains("\"Enviamos para " + email + " as instruções para criar uma nova senha.\"", telefone.Fazer("tap enviarButton"));
                 Assert.StartsWith("== LoginView", telefone.Fazer("tap cancelarPainelButton"));
+
+                telefone.Fazer("tap recuperarSenhaButton", "type emailEditText " + email.ToUpperInvariant());
+                Assert.Contains("\"Enviamos para " + email + " as instruções para criar uma nova senha.\"", telefone.Fazer("tap enviarButton"));
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MvvmCross.Platform;
 using Radio.App.Model;
 using Radio.App.Services;
+using Radio.App.ViewModels;
 using Xunit;
 
 namespace Radio.App.Tests
@@ -54,6 +55,13 @@ namespace Radio.App.Tests
                 Assert.DoesNotContain("Chão Batido", tela);
                 Assert.Contains("1. \"Chão Batido\" | \"Trio Candeia\" | \"3\"", telefone.Fazer("check nota3RadioButton"));
             }
+
+            // Two reloads that overlap (the rating switched twice quickly) each fill their own list.
+            var favoritas = new MusicasFavoritasViewModel();
+            var cinco = favoritas.AtualizaListaMusicas(5);
+            await Task.WhenAll(cinco, favoritas.AtualizaListaMusicas(3));
+            Assert.Contains(favoritas.Musicas, m => m.Musica == "Chão Batido");
+            Assert.All(favoritas.Musicas, m => Assert.Equal(3, m.Nota));
         }
 
         /// <summary>
@@ -86,6 +94,20 @@ namespace Radio.App.Tests
                 Assert.StartsWith("== LandingView", tela);
                 Assert.Contains("tituloTextView \"Show na praça\"", tela);
                 Assert.Equal(shows + 1, servidor.Visualizacoes["show"]);
+
+                // With the server down the list says so instead of stopping the app.
+                telefone.Fazer("back", "tap menuButton");
+                servidor.Parar();
+                try
+                {
+                    tela = telefone.Fazer("tap centralNotificacoesButton");
+                    Assert.Contains("textoMensagemTextView \"Ocorreu um erro interno", tela);
+                    Assert.DoesNotContain("!! erro", tela);
+                }
+                finally
+                {
+                    servidor.Iniciar();
+                }
             }
         }
 

@@ -147,6 +147,10 @@ namespace Radio.App.Api
             // INTERROMPO SE TEMAJO CANCELADA
             if (taskToken.IsCancellationRequested) return null;
 
+            // GUARDO O CONTEÚDO PARA A NOVA TENTATIVA
+            var corpo = await content.ReadAsByteArrayAsync();
+            var tipo = content.Headers.ContentType;
+
             try {
                 using (var _client = new HttpClient(new NativeMessageHandler()))
                 {
@@ -174,14 +178,17 @@ namespace Radio.App.Api
                 return null;
             }
             catch (System.Exception ex) {
-                // The same HttpContent instance is posted again on retry; content that can only be
-                // read once may fail the second attempt.
+                // The retry posts a copy of the content's bytes, since the first send may have
+                // disposed or consumed the content itself.
                 if (retry) {
                     await Task.Delay(250);
 
+                    var copia = new ByteArrayContent(corpo);
+                    copia.Headers.ContentType = tipo;
+
                     // Only exceptions trigger the retry. A non-OK status is turned into a response
                     // by ProcessResult and is never retried.
-                    return await PostAsync<T>(app, token, service, content, taskToken, false);
+                    return await PostAsync<T>(app, token, service, copia, taskToken, false);
                 }
 
                 return new Resposta<T>(){ 

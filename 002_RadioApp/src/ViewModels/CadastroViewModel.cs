@@ -241,7 +241,7 @@ namespace Radio.App.ViewModels
 			}
 			else if (
 				!Regex.IsMatch(Ouvinte.Email,
-				@"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z"))
+				@"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z", RegexOptions.IgnoreCase))
 			{
 				if (!string.IsNullOrEmpty(TextoMensagem) && TextoMensagem.Length > 0)
 					TextoMensagem += "\r\n";
@@ -337,13 +337,14 @@ namespace Radio.App.ViewModels
 						}
 					}
 
-					// Not reached when an exception is thrown, so the progress indicator is not
-					// hidden on that path.
+					// Not reached when an exception is thrown; the catch hides the progress
+					// indicator on that path.
 					ProgressoVisivel = false;
 				}
 			}
 			catch (System.Exception e)
 			{
+				ProgressoVisivel = false;
 				Mvx.Resolve<IAnalyticsService>().SendException("CADASTRO-VIEW-VALIDAR-CEP", e);
 				ExibirMensagemAmigavelErroNoApp();
 			}

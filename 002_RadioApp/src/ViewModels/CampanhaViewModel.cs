@@ -77,7 +77,7 @@ namespace Radio.App.ViewModels
                 Campanhas = new ObservableCollection<Campanha>();
 
                 var resposta = await Mvx.Resolve<ICampanhaService>().ObterAsync(TaskToken);
-                if (resposta != null && resposta.Detalhe != null)
+                if (resposta != null && (resposta.Detalhe != null || !resposta.EhSucesso))
                 {
                     if (!TaskToken.IsCancellationRequested)
                     {
@@ -98,7 +98,7 @@ namespace Radio.App.ViewModels
             catch (System.Exception ex)
             {
                 Mvx.Resolve<IAnalyticsService>().SendException("CAMPANHA-VIEW-START", ex);			
-                throw;
+                ExibirMensagemAmigavelErroNoApp();
             }
             finally
             {

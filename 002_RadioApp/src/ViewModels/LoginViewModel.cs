@@ -313,6 +313,8 @@ namespace Radio.App.ViewModels
 
 				Mvx.Resolve<IAnalyticsService> ().SendException ("LOGIN-VIEW-CONTINUAR-VALIDACAO", ex, true);
 
+				ExibirMensagemAmigavelErroNoApp ();
+
 			} finally {
 				ProgressoVisivel = false;
 			}
@@ -341,7 +343,11 @@ namespace Radio.App.ViewModels
 
 				var respostaOuvinte = await ouvinteServico.ObterAsync (true, TaskToken);
 
-				if (respostaOuvinte.EhSucesso) {
+				if (respostaOuvinte == null) {
+
+					analyticsService.SendEvent ("APP", "LOGIN", "FAZER-LOGIN-INTEGRACAO-OUVINTE-NULL");
+
+				} else if (respostaOuvinte.EhSucesso) {
 
 					Sessao.Ouvinte = respostaOuvinte.Detalhe;
 					ExecutarVoltar ();

@@ -132,11 +132,14 @@ namespace Radio.App.ViewModels
         public async Task AtualizaListaMusicas(int notaSelecionada)
         {
             ProgressoVisivel = true;
+            // Songs go to this call's own list, so an earlier call that ends later neither adds
+            // to the newer list nor hides its progress.
+            var musicas = new ObservableCollection<MusicaAvaliada>();
             try
             {
                 // The list is cleared before the request, so it stays empty on failure or
                 // cancellation.
-                Musicas = new ObservableCollection<MusicaAvaliada>();
+                Musicas = musicas;
 
                 var resposta = await Mvx.Resolve<IMusicaService>().ObterAvaliacoesAsync(notaSelecionada, primeiraVez, TaskToken);
                 // A missing body or a cancelled token returns with nothing shown, and no message
@@ -145,7 +148,7 @@ namespace Radio.App.ViewModels
 
                 if (resposta.EhSucesso)
                 {
-                    foreach (var musica in resposta.Detalhe) Musicas.Add(musica);
+                    foreach (var musica in resposta.Detalhe) musicas.Add(musica);
                     primeiraVez = false;
                 }
                 else
@@ -162,7 +165,7 @@ namespace Radio.App.ViewModels
             }
             finally
             {
-                ProgressoVisivel = false;
+                if (Musicas == musicas) ProgressoVisivel = false;
             }
         }
     }

@@ -99,8 +99,14 @@ namespace Radio.App.ViewModels
             Data = DateTime.Now.Date;
             TotalAudicao = "00m00s de programação";
 
-            // The placeholder "00m00s" stays on screen if this call fails.
+            // The placeholder "00m00s" stays on screen if this call fails, or answers null when
+            // cancelled or timed out.
             var respostaAudicao = await Mvx.Resolve<IAppService>().ObterAudicaoAsync(Data, TaskToken);
+
+            if (respostaAudicao == null)
+            {
+                return;
+            }
 
             if (respostaAudicao.EhSucesso)
             {

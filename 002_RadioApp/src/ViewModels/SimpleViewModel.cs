@@ -253,12 +253,14 @@ namespace Radio.App.ViewModels
 			PainelMensagemEhFixo = false;
 			PainelMensagemVisivel = true;
 
-			// The timer keeps running even if another panel is shown in the meantime, so it can
-			// hide that newer panel early; 3 seconds by default.
+			// The timer keeps running even if another panel is shown in the meantime, but hides
+			// the panel only while it is not fixed and still shows this text, so a newer fixed
+			// panel, or one with another text, stays; 3 seconds by default.
 			Task.Run(async () =>
 			{
 				await Task.Delay(totalSegundos * 1000);
-				PainelMensagemVisivel = false;
+				if (!PainelMensagemEhFixo && TextoMensagem == mensagem)
+					PainelMensagemVisivel = false;
 			});
 		}
 
