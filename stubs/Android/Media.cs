@@ -424,6 +424,11 @@ namespace Android.Support.V4.Media.Session
             Metadados = metadata;
         }
 
+        public void Release()
+        {
+            Active = false;
+        }
+
         public override void Dispose()
         {
             Active = false;

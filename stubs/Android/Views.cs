@@ -50,6 +50,13 @@ namespace Android.Views
 
         public ViewGroup Parent { get; internal set; }
 
+        /// <summary>
+        /// Nothing is drawn, so there is no layout pass to run again.
+        /// </summary>
+        public void RequestLayout()
+        {
+        }
+
         public event EventHandler Click;
 
         public virtual bool PerformClick()

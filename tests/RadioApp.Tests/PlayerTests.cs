@@ -219,6 +219,8 @@ namespace Radio.App.Tests
                 { "RADIO_DEVICE_PACKAGES", "com.android.vending,com.android.chrome,com.google.android.gm,com.twitter.android" },
             }))
             {
+                // With no song known there is nothing to share.
+                Assert.DoesNotContain("-- popup:", telefone.Fazer("tap noArShareButton"));
                 NoAr("Trio Candeia - Chão Batido", () =>
                 {
                     telefone.Fazer("tap iniciarButton");
@@ -234,17 +236,23 @@ namespace Radio.App.Tests
             }
         }
 
+        /// <summary>
+        /// Stopped, back closes the player, so the app's icon starts the app again; playing, it
+        /// goes to the home screen and the radio goes on.
+        /// </summary>
         [Fact]
-        public void VoltarSemTocarVaiParaATelaInicialETocandoFechaOPlayer()
+        public void VoltarParadoFechaOPlayerETocandoSegueTocando()
         {
             using (var telefone = new Telefone())
             {
+                telefone.Fazer("log");
                 Assert.StartsWith("== tela inicial do telefone", telefone.Fazer("back"));
                 Assert.StartsWith("== MainView", telefone.Fazer("open"));
+                Assert.Contains("-- log: ANALYTICS: VIEW APP/SPLASH", telefone.Fazer("log"));
                 telefone.Fazer("tap iniciarButton");
                 var tela = telefone.Fazer("back");
                 Assert.StartsWith("== tela inicial do telefone", tela);
-                Assert.DoesNotContain("-- som:", tela);
+                Assert.Contains("-- som:", tela);
             }
         }
 
@@ -270,6 +278,9 @@ namespace Radio.App.Tests
                 Assert.Contains("volume 100%", telefone.Fazer("focus gain"));
                 Assert.DoesNotContain("-- som:", telefone.Fazer("focus loss"));
                 Assert.DoesNotContain("!! erro", telefone.Tela);
+
+                // Paused, the player has given the audio focus back.
+                Assert.Contains("?? nenhum app tem o foco de áudio", telefone.Fazer("focus gain"));
             }
         }
 

@@ -81,12 +81,12 @@ namespace Radio.App.Droid.Views
         #region ==================================================[     NAVEGAÇÃO     ]==================================================
 
         /// <summary>
-        /// While playing or in error, back behaves normally. Otherwise the home screen is brought
-        /// forward and this activity stays alive.
+        /// While not playing, back behaves normally. While playing the home screen is brought
+        /// forward and this activity stays alive, so OnDestroy does not release the player.
         /// </summary>
         public override void OnBackPressed()
         {
-            if (ViewModel.PlayerState == MediaPlayerState.Tocando || ViewModel.PlayerState == MediaPlayerState.Erro)
+            if (ViewModel.PlayerState != MediaPlayerState.Tocando)
             {
                 base.OnBackPressed();
             }
@@ -470,6 +470,12 @@ namespace Radio.App.Droid.Views
 
         private void ExecutarAcaoCompartilhar()
         {
+            // With no song known there is nothing to share, so no popup opens.
+            if (ViewModel.NoAr == null || ViewModel.NoAr.Musica == null)
+            {
+                return;
+            }
+
             var shareIntent = new Intent(Intent.ActionSend);
             shareIntent.SetType("text/plain");
             shareIntent.PutExtra(Intent.ExtraSubject, "#CURTINDO");
@@ -510,7 +516,7 @@ namespace Radio.App.Droid.Views
             popup.Show();
         }
 
-        private void popup_MenuItemClick(object sender, PopupMenu.MenuItemClickEventArgs e)
+        private async void popup_MenuItemClick(object sender, PopupMenu.MenuItemClickEventArgs e)
         {
             try
             {
@@ -518,10 +524,10 @@ namespace Radio.App.Droid.Views
                 // These ids must match the ids used in popup.Menu.Add in ExecutarAcaoCompartilhar.
                 switch (e.Item.ItemId)
                 {
-                    case 1: CompartilharEmail(); break;
-                    case 2: CompartilharFacebook(); break;
-                    case 3: CompartilharIntent(".twitter"); break;
-                    case 4: CompartilharIntent(".android.apps.plus"); break;
+                    case 1: await CompartilharEmail(); break;
+                    case 2: await CompartilharFacebook(); break;
+                    case 3: await CompartilharIntent(".twitter"); break;
+                    case 4: await CompartilharIntent(".android.apps.plus"); break;
                 }
             }
             finally
@@ -530,7 +536,7 @@ namespace Radio.App.Droid.Views
             }
         }
 
-        private async void CompartilharIntent(string packageName)
+        private async System.Threading.Tasks.Task CompartilharIntent(string packageName)
         {
             var cancellationTokenSource = new CancellationTokenSource();
 
@@ -567,7 +573,7 @@ namespace Radio.App.Droid.Views
             }
         }
 
-        private async void CompartilharEmail()
+        private async System.Threading.Tasks.Task CompartilharEmail()
         {
             var cancellationTokenSource = new CancellationTokenSource();
 
@@ -594,7 +600,7 @@ namespace Radio.App.Droid.Views
             }
         }
 
-        private async void CompartilharFacebook()
+        private async System.Threading.Tasks.Task CompartilharFacebook()
         {
             // When the user is not logged in to Facebook, tapping Facebook starts the login
             // instead of sharing.
@@ -706,13 +712,13 @@ namespace Radio.App.Droid.Views
                     PainelAvaliarView.Visibility = ViewStates.Visible;
 
                     ObjectAnimator
-                    .OfFloat(PainelAvaliarView, "Alpha", 0, 100)
+                    .OfFloat(PainelAvaliarView, "Alpha", 0, 1)
                     .SetDuration(250).Start();
                 }
                 else
                 {
                     var fadeAnimator = ObjectAnimator
-                                        .OfFloat(PainelAvaliarView, "Alpha", 100, 0);
+                                        .OfFloat(PainelAvaliarView, "Alpha", 1, 0);
                     fadeAnimator.SetDuration(250);
                     // The panel becomes Gone only when the fade-out finishes.
                     fadeAnimator.AnimationEnd += (s, m) => 

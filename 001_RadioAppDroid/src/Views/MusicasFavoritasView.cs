@@ -116,6 +116,10 @@ public class MusicasFavoritasView : BaseView
                     layoutParams.Width = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 50, this.Resources.DisplayMetrics);
                 }
             }
+
+            // The layout parameters were changed in place, so the layout has to run again to move
+            // the underline.
+            this.RadioUnderlineView.RequestLayout();
             }
     }
 }

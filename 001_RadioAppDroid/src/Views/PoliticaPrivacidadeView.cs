@@ -15,7 +15,7 @@ namespace Radio.App.Droid.Views
 	/// Portrait-only privacy policy screen.
 	/// </summary>
 	[Activity(
-	Label = "TermosUsoView",
+	Label = "PoliticaPrivacidadeView",
 	Theme = "@style/Theme.Default",
 	ScreenOrientation = ScreenOrientation.Portrait)]
 

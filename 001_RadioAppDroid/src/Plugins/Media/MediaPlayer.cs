@@ -29,8 +29,8 @@ namespace Radio.App.Droid.Plugins.Media
 
     /// <summary>
     /// Android service that owns the single static player, audio focus, wifi lock, media session
-    /// and notification; the intent filter lets the action constants start it, though ActionNext
-    /// and ActionPrevious are not listed and not handled.
+    /// and notification; the intent filter lists the action constants, though ActionNext and
+    /// ActionPrevious are not listed and not handled.
     /// </summary>
     [Service]
     [IntentFilter(new[] {
@@ -263,7 +263,7 @@ namespace Radio.App.Droid.Plugins.Media
             OnVolumeChanged((float)Volume, false);
 
             // Focus is requested once more on denial. If that also fails the state is reset and an
-            // error is raised, but the code still falls through to take the wifi lock.
+            // error is raised, and the wifi lock is not taken.
             if (audioManager.RequestAudioFocus(this, Stream.Music, AudioFocus.Gain)
 				!= AudioFocusRequest.Granted)
             {
@@ -273,6 +273,7 @@ namespace Radio.App.Droid.Plugins.Media
                 {
                     OnStateChanged(MediaPlayerState.Parado);
                     OnPlayerError("Não foi possível inicializar o player. Tente novamente, e se o erro persistir, nos envie uma mensagem pelo Fale Conosco.");
+                    return;
                 }
             }
 
@@ -294,6 +295,7 @@ namespace Radio.App.Droid.Plugins.Media
                 ReleaseWifiLock();
                 mediaPlayer.RemoveListener(playerListener);
                 mediaPlayer.Stop();
+                mediaPlayer.Release();
                 mediaPlayer = null;
             }
         }
@@ -334,8 +336,11 @@ namespace Radio.App.Droid.Plugins.Media
 
             if (mediaPlayer != null)
             {
+                audioManager.AbandonAudioFocus(this);
+                ReleaseWifiLock();
                 mediaPlayer.RemoveListener(playerListener);
                 mediaPlayer.Stop();
+                mediaPlayer.Release();
                 mediaPlayer = null;
             }
 
@@ -375,7 +380,7 @@ namespace Radio.App.Droid.Plugins.Media
                 // Before Lollipop, transport flags are also set on the legacy RemoteControlClient.
                 if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop
                     && mediaSessionCompat.RemoteControlClient != null
-                    && mediaSessionCompat.RemoteControlClient.Equals(typeof(RemoteControlClient)))
+                    && mediaSessionCompat.RemoteControlClient is RemoteControlClient)
                 {
                     var remoteControlClient = (RemoteControlClient)mediaSessionCompat.RemoteControlClient;
                     var flags = (RemoteControlFlags.Play | RemoteControlFlags.PlayPause | RemoteControlFlags.Pause | RemoteControlFlags.Stop | RemoteControlFlags.Previous | RemoteControlFlags.Next);
@@ -682,6 +687,7 @@ namespace Radio.App.Droid.Plugins.Media
             {
                 if (mediaSessionCompat != null)
                 {
+                    mediaSessionCompat.Release();
                     mediaSessionCompat.Dispose();
                     mediaSessionCompat = null;
                 }
@@ -758,13 +764,14 @@ namespace Radio.App.Droid.Plugins.Media
         {
             if (_monitrandoMetadata)
             {
-                // The handler is only detached when the service reports it is running, so a stream
-                // that stopped on its own keeps its subscription.
+                // The stream is only stopped when the service reports it is running, but the
+                // handler is always detached, so a stream that stopped on its own is not
+                // subscribed twice.
                 if (_aoVivoService.StreamingRodando)
                 {
                     _aoVivoService.PararStreaming();
-                    _aoVivoService.MusicaAtualizada -= AoVivoService_MusicaAtualizada;
                 }
+                _aoVivoService.MusicaAtualizada -= AoVivoService_MusicaAtualizada;
                 _monitrandoMetadata = false;
             }
         }

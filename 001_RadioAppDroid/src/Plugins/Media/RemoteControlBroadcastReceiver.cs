@@ -67,9 +67,10 @@ namespace Radio.App.Droid.Plugins.Media
                     return;
             }
 
-            // An implicit intent that carries only the action string, resolved through the
-            // service's intent filter.
-            var serviceIntent = new Intent(keyChosenAction);
+            // An explicit intent for the player service that carries the action string; since
+            // Android 5.0 a service can't be started through its intent filter.
+            var serviceIntent = new Intent(context, typeof(MediaPlayer));
+            serviceIntent.SetAction(keyChosenAction);
             context.StartService(serviceIntent);
         }
     }
