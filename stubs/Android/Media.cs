@@ -429,11 +429,6 @@ namespace Android.Support.V4.Media.Session
             Active = false;
         }
 
-        public override void Dispose()
-        {
-            Active = false;
-        }
-
         public sealed class Token : Java.Lang.Object
         {
             internal Token(MediaSessionCompat sessao)

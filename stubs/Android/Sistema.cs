@@ -418,12 +418,7 @@ namespace Android.Sistema
         public static ComponentName StartService(Intent intent)
         {
             // As since Android 5.0, a service is started only by an explicit intent.
-            if (intent.Componente == null)
-                throw new ArgumentException("Service Intent must be explicit: " + intent.Action);
-
-            var tipo = ComponentePorAcao<ServiceAttribute>(intent);
-            if (tipo == null)
-                return null;
+            var tipo = intent.Componente ?? throw new ArgumentException("Service Intent must be explicit: " + intent.Action);
 
             Laco.Postar(() =>
             {
