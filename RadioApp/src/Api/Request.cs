@@ -39,9 +39,6 @@ namespace Radio.App.Api
             var networkService = Mvx.Resolve<INetworkService>();
             if (!networkService.HasInternetAccess()) return null;
 
-            // ANALYTICS
-            var analytics = Mvx.Resolve<IAnalyticsService>();
-
             // The token is only polled between steps, never passed to HttpClient, so an in-flight
             // request runs to completion even after cancellation.
             try {
@@ -141,9 +138,6 @@ namespace Radio.App.Api
                     }
                 };
 
-            // ANALYTICS
-            var analytics = Mvx.Resolve<IAnalyticsService>();
-            
             // INTERROMPO SE TEMAJO CANCELADA
             if (taskToken.IsCancellationRequested) return null;
 

@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using Radio.App.Api;
 
 namespace Radio.App.Model
 {
@@ -21,7 +22,7 @@ namespace Radio.App.Model
         [JsonIgnore]
         public bool EhSucesso
         {
-            get { return Codigo == 200; }
+            get { return Codigo == CODIGOS.SUCESSO; }
         }
     }
 

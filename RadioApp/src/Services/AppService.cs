@@ -79,7 +79,7 @@ namespace Radio.App.Services
                 //se não tiver radio, ou se ela tiver mais de x tempo, obtem do servidor
                 return await AtualizarInfoRadioAsync(taskToken);
             else
-				return new Resposta<Radio.App.Model.Radio> { Detalhe = radio, Codigo = 200 };
+				return new Resposta<Radio.App.Model.Radio> { Detalhe = radio, Codigo = CODIGOS.SUCESSO };
         }
 
         async Task<Resposta<Radio.App.Model.Radio>> AtualizarInfoRadioAsync(CancellationToken taskToken)
@@ -88,7 +88,7 @@ namespace Radio.App.Services
 			Resposta<Radio.App.Model.Radio> radio = await Proxy.App.ObterInfoRadioAsync(taskToken);
             // Only a 200 reply is stamped and cached; any other code is returned as is and the old
             // cache stays untouched.
-            if (radio.Codigo == 200)
+            if (radio.Codigo == CODIGOS.SUCESSO)
             {
                 radio.Detalhe.UltimaAtualizacao = DateTime.Now;
                 Update(radio.Detalhe);
@@ -134,7 +134,7 @@ namespace Radio.App.Services
             var appId = string.Empty;
 
             var resposta = await Api.Proxy.App.PesquisarITunesAsync(bundleId, taskToken);
-            if (resposta.Codigo == 200)
+            if (resposta.Codigo == CODIGOS.SUCESSO)
             {
                 // Pulls the digits between "trackId": and , "bundleId" from the raw search text;
                 // the match depends on that exact key order and spacing.
@@ -218,7 +218,7 @@ namespace Radio.App.Services
 
             // Fields with no matching component stay unset; a later component of the same type
             // overwrites an earlier one.
-            return new Resposta<Localizacao> { Codigo = 200, Detalhe = result };
+            return new Resposta<Localizacao> { Codigo = CODIGOS.SUCESSO, Detalhe = result };
         }
         #endregion
     }

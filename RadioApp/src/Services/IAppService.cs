@@ -38,7 +38,7 @@ namespace Radio.App.Services
     public interface IAppService
     {
         Task<Resposta<int>> ObterAudicaoAsync(DateTime data, CancellationToken taskToken);
-        Task<Resposta<bool>> ContabilizarAudicaoAsync(int minutos, CancellationToken taskToken);
+        Task<Resposta<bool>> ContabilizarAudicaoAsync(int segundos, CancellationToken taskToken);
         /// <summary>
         /// maior, menor, build and revisao are the four parts of the app version.
         /// </summary>

@@ -40,7 +40,7 @@ namespace Radio.App.Services
             // The request is sent only for a song the details lookup finds; otherwise a 400 with a
             // user message is returned.
             if (!resultado.EhSucesso)
-                return new Resposta<string> { Codigo = 400, Mensagem = new Mensagem { Texto = "Não encontramos a banda ou artista informado. Verifique a escrita e tente novamente." } };
+                return new Resposta<string> { Codigo = CODIGOS.ERRO_REQUISICAO_INVALIDA, Mensagem = new Mensagem { Texto = "Não encontramos a banda ou artista informado. Verifique a escrita e tente novamente." } };
 
             musica = resultado.Detalhe;
 
@@ -72,7 +72,7 @@ namespace Radio.App.Services
                 var retorno = await Proxy.Musica.ObterPedidosAsync(maior_data.Date, taskToken);
                 if (retorno != null)
                 {
-                    if (retorno.Codigo == 200 && retorno.Detalhe != null && retorno.Detalhe.Count() > 0 && retorno.Detalhe.Count() > 0)
+                    if (retorno.Codigo == CODIGOS.SUCESSO && retorno.Detalhe != null && retorno.Detalhe.Count() > 0)
                     {
                         if (lista != null)
                             lista.AddRange(retorno.Detalhe);
@@ -81,8 +81,8 @@ namespace Radio.App.Services
 
                         // Cached and new items are merged and deduplicated by date, song and
                         // artist, then stored newest first.
-                        var distintinct = lista.Distinct(new MusicaPedidaDistinctComparer());
-                        var ordered = distintinct.OrderByDescending(m => m.Data);
+                        var distinct = lista.Distinct(new MusicaPedidaDistinctComparer());
+                        var ordered = distinct.OrderByDescending(m => m.Data);
                         UpdateAll(ordered);
                     }
 
@@ -95,7 +95,7 @@ namespace Radio.App.Services
 
             }
             else
-                return new Resposta<IEnumerable<MusicaPedida>> { Codigo = 200 };
+                return new Resposta<IEnumerable<MusicaPedida>> { Codigo = CODIGOS.SUCESSO };
         }
 
         public Task<Resposta<string>> AvaliarAsync(Musica musica, int nota, CancellationToken taskToken)
@@ -120,12 +120,12 @@ namespace Radio.App.Services
                 var retorno = await Proxy.Musica.ObterAvaliacoesAsync(maior_data.Date, taskToken);
                 if (retorno != null)
                 {
-                    if (retorno.Codigo == 200 && retorno.Detalhe != null && retorno.Detalhe.Count() > 0 && retorno.Detalhe.Count() > 0)
+                    if (retorno.Codigo == CODIGOS.SUCESSO && retorno.Detalhe != null && retorno.Detalhe.Count() > 0)
                     {
                         // As with requests, the newly fetched ratings are merged with the cached
                         // ones, which the server sends no more.
-                        var distintinct = (lista ?? new List<MusicaAvaliada>()).Concat(retorno.Detalhe).Distinct(new MusicaAvaliadaDistinctComparer());
-                        var ordered = distintinct.OrderByDescending(m => m.Data);
+                        var distinct = (lista ?? new List<MusicaAvaliada>()).Concat(retorno.Detalhe).Distinct(new MusicaAvaliadaDistinctComparer());
+                        var ordered = distinct.OrderByDescending(m => m.Data);
                         UpdateAll(ordered);
                     }
 
@@ -150,7 +150,7 @@ namespace Radio.App.Services
 
                 return new Resposta<IEnumerable<MusicaAvaliada>>
                 {
-                    Codigo = 200,
+                    Codigo = CODIGOS.SUCESSO,
                     Detalhe = avaliacoes.Where(m => m.Nota == nota)
                 };
             }

@@ -36,15 +36,15 @@ namespace Radio.App.Services
 			if (ouvinte == null)
 				return null;
 
-			var f = await Proxy.Ouvinte.IncluirFacebookAsync(ouvinte, taskToken);
+			var resposta = await Proxy.Ouvinte.IncluirFacebookAsync(ouvinte, taskToken);
 			// The profile is cached with a sync stamp only after a 200 reply, so ObterAsync can
 			// serve it for a day.
-			if (f != null && f.Codigo == 200) {
+			if (resposta != null && resposta.Codigo == CODIGOS.SUCESSO) {
 				ouvinte.DataUltimaSincronizacao = DateTime.Now;
 				Update (ouvinte);
 			}
 
-			return f;
+			return resposta;
 		}
 
 		/// <summary>
@@ -61,13 +61,13 @@ namespace Radio.App.Services
 			if (ouvinte == null)
 				return null;
 
-			var f = await Proxy.Ouvinte.IncluirAsync(ouvinte, taskToken);
-			if (f != null && f.Codigo == 200) {
+			var resposta = await Proxy.Ouvinte.IncluirAsync(ouvinte, taskToken);
+			if (resposta != null && resposta.Codigo == CODIGOS.SUCESSO) {
 				ouvinte.DataUltimaSincronizacao = DateTime.Now;
 				Update (ouvinte);
 			}
 
-			return f;
+			return resposta;
 		}
 
 		/// <summary>
@@ -84,13 +84,13 @@ namespace Radio.App.Services
 			if (ouvinte == null)
 				return null;
 
-			var f = await Proxy.Ouvinte.AtualizarAsync(ouvinte, taskToken);
-			if (f != null && f.Codigo == 200) {
+			var resposta = await Proxy.Ouvinte.AtualizarAsync(ouvinte, taskToken);
+			if (resposta != null && resposta.Codigo == CODIGOS.SUCESSO) {
 				ouvinte.DataUltimaSincronizacao = DateTime.Now;
 				Update (ouvinte);
 			}
 
-			return f;
+			return resposta;
 		}
 
 		public async Task<Resposta<string>> ResetarSenhaAsync (string email, CancellationToken taskToken)
@@ -117,7 +117,7 @@ namespace Radio.App.Services
 			{
 				//vai pegar atualizado do servidor
 				var resultado = await Proxy.Ouvinte.ObterAsync(taskToken);
-				if (resultado != null && resultado.Codigo == 200)
+				if (resultado != null && resultado.Codigo == CODIGOS.SUCESSO)
 				{
 					ouvinte = resultado.Detalhe;
 					//marca data de sinc
@@ -135,7 +135,7 @@ namespace Radio.App.Services
 				return new Resposta<Ouvinte>
 				{
 					Detalhe = ouvinte,
-					Codigo = 200
+					Codigo = CODIGOS.SUCESSO
 				};
 			}
 

@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
+using Radio.App.Api;
 using Radio.App.Model;
 using Radio.App.Plugins.Analytics;
 using Radio.App.Services;
@@ -150,7 +151,7 @@ namespace Radio.App.ViewModels
                         var respostaLogin = await Mvx.Resolve<IAppService>()
                             .FazerLoginAsync(Ouvinte.Email, SenhaConfirmacao, Sessao.Latitude, Sessao.Longitude, TaskToken);
 
-                        if (respostaLogin.Codigo == 200 && respostaLogin.Detalhe != null)
+                        if (respostaLogin.Codigo == CODIGOS.SUCESSO && respostaLogin.Detalhe != null)
                         {
                             Sessao.Token = respostaLogin.Detalhe;
 

@@ -184,7 +184,7 @@ namespace Radio.App.ViewModels
 		public async Task ExecutarSemAvaliar ()
 		{
 			var resposta = await _appService.IniciarSessaoAsync (
-				               (int)Sessao.AppMajor, (int)Sessao.AppMinor, (int)Sessao.AppBuild, (int)Sessao.AppRevision,
+				               Sessao.AppMajor, Sessao.AppMinor, Sessao.AppBuild, Sessao.AppRevision,
 				               Sessao.UsuarioFace, Sessao.Usuario, Sessao.Senha, Sessao.Latitude, Sessao.Longitude, TaskToken);
 
 			if (resposta == null) {
