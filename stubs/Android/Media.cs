@@ -404,8 +404,6 @@ namespace Android.Support.V4.Media.Session
 
         internal PlaybackStateCompat Estado { get; private set; } = new PlaybackStateCompat();
 
-        internal MediaMetadataCompat Metadados { get; private set; }
-
         public void SetCallback(Callback callback)
         {
         }
@@ -421,7 +419,6 @@ namespace Android.Support.V4.Media.Session
 
         public void SetMetadata(MediaMetadataCompat metadata)
         {
-            Metadados = metadata;
         }
 
         public void Release()
@@ -467,11 +464,6 @@ namespace Android.Support.V4.Media.Session
         public PlaybackStateCompat PlaybackState
         {
             get { return _token.Sessao.Estado; }
-        }
-
-        public MediaMetadataCompat Metadata
-        {
-            get { return _token.Sessao.Metadados; }
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Radio.App.Droid.Views
         private int? alturaCapaComLetra = null;
 
         public bool isBound;
-        private bool exeuctarLogout = false;
+        private bool executarLogout = false;
 
         #region ==================================================[     PROPRIEDADES     ]==================================================
 
@@ -146,7 +146,7 @@ namespace Radio.App.Droid.Views
 
             IniciarButton.Click -= IniciarButton_Click;
             PararButton.Click -= PararButton_Click;
-            VolumeSeekBar.ProgressChanged -= VolumnBar_ProgressChanged;
+            VolumeSeekBar.ProgressChanged -= VolumeSeekBar_ProgressChanged;
 
 
         }
@@ -195,7 +195,7 @@ namespace Radio.App.Droid.Views
 
             IniciarButton.Click += IniciarButton_Click;
             PararButton.Click += PararButton_Click;
-            VolumeSeekBar.ProgressChanged += VolumnBar_ProgressChanged;
+            VolumeSeekBar.ProgressChanged += VolumeSeekBar_ProgressChanged;
 
             // Player
             BindService(mediaPlayerServiceIntent, mediaPlayerServiceConnection, Bind.AutoCreate);
@@ -265,9 +265,9 @@ namespace Radio.App.Droid.Views
 
         #region ==================================================[     PLAYER     ]==================================================
 
-        private void VolumnBar_ProgressChanged(object sender, SeekBar.ProgressChangedEventArgs e)
+        private void VolumeSeekBar_ProgressChanged(object sender, SeekBar.ProgressChangedEventArgs e)
         {
-            Console.WriteLine("VolumnBar_ProgressChanged");
+            Console.WriteLine("VolumeSeekBar_ProgressChanged");
             var intent = new Intent("com.syvario.belbetor.action.VOLUME.URS");
             intent.SetClass(this, Java.Lang.Class.FromType(typeof(MediaPlayer)));
             intent.PutExtra("com.syvario.belbetor.action.VOLUME.URS", (float)this.ViewModel.Volume);
@@ -282,11 +282,11 @@ namespace Radio.App.Droid.Views
             // cover height is 1920 - 776 = 1144.
             if (!alturaCapaSemLetra.HasValue)
             {
-                var altarMusica = MusicView.LayoutParameters.Height;
+                var alturaMusica = MusicView.LayoutParameters.Height;
                 var alturaControles = ControlsView.LayoutParameters.Height;
-                var petropolis = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 25.5f, Resources.DisplayMetrics);
+                var alturaReservada = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 25.5f, Resources.DisplayMetrics);
                 var alturaScreen = Resources.DisplayMetrics.HeightPixels;
-                alturaCapaSemLetra = alturaScreen - (altarMusica + alturaControles + petropolis);
+                alturaCapaSemLetra = alturaScreen - (alturaMusica + alturaControles + alturaReservada);
             }
 
             ArtistaImageView.LayoutParameters.Height = alturaCapaSemLetra.Value;
@@ -299,11 +299,11 @@ namespace Radio.App.Droid.Views
             // 3 that is 216 px, so 1920 - (300 + 400 + 216) = 1004 px is left for the cover.
             if (!alturaCapaComLetra.HasValue)
             {
-                var altarMusica = MusicView.LayoutParameters.Height;
+                var alturaMusica = MusicView.LayoutParameters.Height;
                 var alturaControles = ControlsView.LayoutParameters.Height;
                 var btnBack = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 72, Resources.DisplayMetrics);
                 var alturaScreen = Resources.DisplayMetrics.HeightPixels;
-                alturaCapaComLetra = alturaScreen - (altarMusica + alturaControles + btnBack);
+                alturaCapaComLetra = alturaScreen - (alturaMusica + alturaControles + btnBack);
             }
 
             ArtistaImageView.LayoutParameters.Height = alturaCapaComLetra.Value;
@@ -629,7 +629,7 @@ namespace Radio.App.Droid.Views
                 {
                     ViewModel.ExibirPainelFixo(ex.Message, "Ok", "");
                     // The logout is deferred until the message panel's visibility next changes.
-                    exeuctarLogout = true;
+                    executarLogout = true;
                 }
             }
             else
@@ -746,11 +746,11 @@ namespace Radio.App.Droid.Views
             }
             else if (e.PropertyName.Equals<MainViewModel>(m => m.PainelMensagemVisivel))
             {
-                if(exeuctarLogout)
+                if(executarLogout)
                 {
                     // The flag is cleared before logging out, so the logout runs only once per
                     // failure.
-                    exeuctarLogout = false;
+                    executarLogout = false;
                     ViewModel.ExecutarLogout(false);
                 }
             }

@@ -71,36 +71,36 @@ public class PerfilView : BaseView
 				idade--;     
 			}
 
-			string faixaeEtaria = "";
+			string faixaEtaria = "";
 
 			// Bands use completed years, so 33 gives "26-35". Any age of 15 or less goes to
 			// "0-15", and anything over 55 goes to "56+".
 			if (idade <= 15)
 			{
-				faixaeEtaria = "0-15";
+				faixaEtaria = "0-15";
 			}
 			else if (idade > 15 && idade <= 25)
 			{
-				faixaeEtaria = "16-25";
+				faixaEtaria = "16-25";
 			}
 			else if (idade > 25 && idade <= 35)
 			{
-				faixaeEtaria = "26-35";
+				faixaEtaria = "26-35";
 			}
 			else if (idade > 35 && idade <= 45)
 			{
-				faixaeEtaria = "36-45";
+				faixaEtaria = "36-45";
 			}
 			else if (idade > 45 && idade <= 55)
 			{
-				faixaeEtaria = "46-55";
+				faixaEtaria = "46-55";
 			}
 			else
 			{
-				faixaeEtaria = "56+";
+				faixaEtaria = "56+";
 			}
 
-			tags.Add("faixa-etaria", faixaeEtaria);
+			tags.Add("faixa-etaria", faixaEtaria);
 		}
 
 		// No call is made when neither gender nor birth date is known.

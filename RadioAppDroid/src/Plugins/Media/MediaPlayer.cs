@@ -210,7 +210,7 @@ namespace Radio.App.Droid.Plugins.Media
 
             mediaPlayer.AddListener(playerListener);
 
-            AquireWifiLock();
+            AcquireWifiLock();
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace Radio.App.Droid.Plugins.Media
                 }
             }
 
-            AquireWifiLock();
+            AcquireWifiLock();
         }
 
         /// <summary>
@@ -305,7 +305,6 @@ namespace Radio.App.Droid.Plugins.Media
         /// </summary>
         public void Stop()
         {
-            var previousState = CurrentPlayerState;
             // State changes first so that listeners and the notification update even when no
             // player exists.
             OnStateChanged(MediaPlayerState.Parado);
@@ -331,7 +330,6 @@ namespace Radio.App.Droid.Plugins.Media
         /// </summary>
         public void Pause()
         {
-            var previousState = CurrentPlayerState;
 			OnStateChanged(MediaPlayerState.Pausado);
 
             if (mediaPlayer != null)
@@ -405,7 +403,6 @@ namespace Radio.App.Droid.Plugins.Media
             var activityIntent = new Intent(ApplicationContext, MainViewType);
 			PendingIntent pendingIntent = PendingIntent.GetActivity(ApplicationContext, 0, activityIntent, PendingIntentFlags.UpdateCurrent);
 
-            var metadata = mediaControllerCompat.Metadata;
             var mediaStyle = new Android.Support.V7.App.NotificationCompat.MediaStyle();
             mediaStyle.SetMediaSession(mediaSessionCompat.SessionToken);
             var stopIntent = new Intent(ApplicationContext, typeof(MediaPlayer));
@@ -531,8 +528,6 @@ namespace Radio.App.Droid.Plugins.Media
                     options.InJustDecodeBounds = false;
                     Cover = await BitmapFactory.DecodeByteArrayAsync(content, 0, content.Length, options);
 
-                    var cover = Cover;
-
                     await AtualizarAlbum(atualizarAlbum);
                 }
                 else
@@ -562,8 +557,6 @@ namespace Radio.App.Droid.Plugins.Media
 
                     options.InJustDecodeBounds = false;
                     Album = await BitmapFactory.DecodeByteArrayAsync(content, 0, content.Length, options);
-
-                    var album = Album;
 
                     // Foreground status and the old notification are dropped before reposting,
                     // which keeps the ongoing flag consistent with the current state.
@@ -658,7 +651,7 @@ namespace Radio.App.Droid.Plugins.Media
             return base.OnStartCommand(intent, flags, startId);
         }
 
-        private void AquireWifiLock()
+        private void AcquireWifiLock()
         {
             if (wifiLock == null)
             {
@@ -738,17 +731,17 @@ namespace Radio.App.Droid.Plugins.Media
         private string MusicArtist { get; set; }
 
         private HttpClient http;
-        private bool _monitrandoMetadata;
+        private bool _monitorandoMetadata;
 
         private void MonitorarStreamingMetadata()
         {
             // Starts metadata polling only once; the flag and the service's running state together
             // prevent duplicate event subscriptions.
-            if (!_aoVivoService.StreamingRodando && !_monitrandoMetadata)
+            if (!_aoVivoService.StreamingRodando && !_monitorandoMetadata)
             {
                 _aoVivoService.IniciarStreaming(StreamingUrl);
                 _aoVivoService.MusicaAtualizada += AoVivoService_MusicaAtualizada;
-                _monitrandoMetadata = true;
+                _monitorandoMetadata = true;
             }
         }
 
@@ -762,7 +755,7 @@ namespace Radio.App.Droid.Plugins.Media
 
         private void PararMonitoramentoStreamingMetadata()
         {
-            if (_monitrandoMetadata)
+            if (_monitorandoMetadata)
             {
                 // The stream is only stopped when the service reports it is running, but the
                 // handler is always detached, so a stream that stopped on its own is not
@@ -772,7 +765,7 @@ namespace Radio.App.Droid.Plugins.Media
                     _aoVivoService.PararStreaming();
                 }
                 _aoVivoService.MusicaAtualizada -= AoVivoService_MusicaAtualizada;
-                _monitrandoMetadata = false;
+                _monitorandoMetadata = false;
             }
         }
         #endregion

@@ -63,7 +63,7 @@ namespace Radio.App.Droid.Plugins.Social
 
                 try
                 {
-                    var result = await fb.PostTaskAsync("me/feed", new
+                    await fb.PostTaskAsync("me/feed", new
                     {
                         message = texto
                     });
