@@ -297,11 +297,11 @@ namespace Radio.App.Tests
 
             player.PlayerState = Radio.App.Plugins.Media.MediaPlayerState.Buffering;
             player.AtualizarAcoesDisponiveis();
-            Assert.Equal((false, true, true, false, false), (player.AcaoIniciarPlayerDisponivel, player.AcaoPararPlayerDisponivel, player.ProgressoBufferVisivel, player.AcaoCompatilharDisponivel, player.AcaoVotarDisponivel));
+            Assert.Equal((false, true, true, false, false), (player.AcaoIniciarPlayerDisponivel, player.AcaoPararPlayerDisponivel, player.ProgressoBufferVisivel, player.AcaoCompartilharDisponivel, player.AcaoVotarDisponivel));
 
             player.PlayerState = Radio.App.Plugins.Media.MediaPlayerState.Tocando;
             player.AtualizarAcoesDisponiveis();
-            Assert.Equal((false, true, false, true, true), (player.AcaoIniciarPlayerDisponivel, player.AcaoPararPlayerDisponivel, player.ProgressoBufferVisivel, player.AcaoCompatilharDisponivel, player.AcaoVotarDisponivel));
+            Assert.Equal((false, true, false, true, true), (player.AcaoIniciarPlayerDisponivel, player.AcaoPararPlayerDisponivel, player.ProgressoBufferVisivel, player.AcaoCompartilharDisponivel, player.AcaoVotarDisponivel));
 
             player.NoAr.Musica.AvaliacaoRealizada = true;
             player.AtualizarAcoesDisponiveis();
@@ -309,7 +309,7 @@ namespace Radio.App.Tests
 
             player.PlayerState = Radio.App.Plugins.Media.MediaPlayerState.Parado;
             player.AtualizarAcoesDisponiveis();
-            Assert.Equal((true, false, false, false, false), (player.AcaoIniciarPlayerDisponivel, player.AcaoPararPlayerDisponivel, player.ProgressoBufferVisivel, player.AcaoCompatilharDisponivel, player.AcaoVotarDisponivel));
+            Assert.Equal((true, false, false, false, false), (player.AcaoIniciarPlayerDisponivel, player.AcaoPararPlayerDisponivel, player.ProgressoBufferVisivel, player.AcaoCompartilharDisponivel, player.AcaoVotarDisponivel));
         }
     }
 }

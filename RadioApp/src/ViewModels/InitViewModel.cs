@@ -43,7 +43,7 @@ namespace Radio.App.ViewModels
 		private IMvxLocationWatcher _locationService;
 
 		private AdBanner _banner;
-		private bool _quiting;
+		private bool _quitting;
 
 		public InitViewModel ()
 		{
@@ -58,9 +58,9 @@ namespace Radio.App.ViewModels
 		}
 
 		[ DataMember ]
-		public bool Quiting {
-			get { return _quiting; }
-			set { SetProperty (ref _quiting, value); }
+		public bool Quitting {
+			get { return _quitting; }
+			set { SetProperty (ref _quitting, value); }
 		}
 
 		public override void Start ()
@@ -282,7 +282,7 @@ namespace Radio.App.ViewModels
 
 				ExecutarFinalizarInicializacao ();
 
-			} else if (Quiting) {
+			} else if (Quitting) {
 				CloseApp ();
 			} else {
 				await ExecutarSemAvaliar ();

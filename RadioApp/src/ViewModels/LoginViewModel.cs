@@ -196,7 +196,7 @@ namespace Radio.App.ViewModels
 
 		private void ExecutarFazerLoginFacebook ()
 		{
-			Mvx.Resolve<IFacebookService> ().IniciarAutenticao ();
+			Mvx.Resolve<IFacebookService> ().IniciarAutenticacao ();
 		}
 
 		/// <summary>
@@ -205,7 +205,7 @@ namespace Radio.App.ViewModels
 		/// </summary>
 		private void ExecutarFazerLoginFacebook (object uivc)
 		{
-			Mvx.Resolve<IFacebookService> ().IniciarAutenticao (uivc);
+			Mvx.Resolve<IFacebookService> ().IniciarAutenticacao (uivc);
 		}
 
 		public void Init (MenuItem menuItem)

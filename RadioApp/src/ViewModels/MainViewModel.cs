@@ -43,7 +43,7 @@ namespace Radio.App.ViewModels
 		private IAnalyticsService _analytics;
 
 		private MediaPlayerState _state;
-		private bool _recuperandoConexo;
+		private bool _recuperandoConexao;
 		private bool _acaoPararPlayerDisponivel;
 		private bool _acaoIniciarPlayerDisponivel;
 		private NoAr _noAr;
@@ -91,10 +91,10 @@ namespace Radio.App.ViewModels
 		/// Objetivo:	Envia/retorna se o player esta recuperando a conexao
 		/// </summary>
 		[DataMember]
-		public bool RecuperandoConexo
+		public bool RecuperandoConexao
 		{
-			get { return _recuperandoConexo; }
-			set { SetProperty(ref _recuperandoConexo, value); }
+			get { return _recuperandoConexao; }
+			set { SetProperty(ref _recuperandoConexao, value); }
 		}
 
 		/// <summary>
@@ -167,11 +167,11 @@ namespace Radio.App.ViewModels
 		}
 
 		/// <summary>
-		/// Atributo:	AcaoCompatilharDisponivel <br />
+		/// Atributo:	AcaoCompartilharDisponivel <br />
 		/// Objetivo:	Envia/retorna se a acao de compartilhar esta disponivel 
 		/// </summary>
 		[DataMember]
-		public bool AcaoCompatilharDisponivel
+		public bool AcaoCompartilharDisponivel
 		{
 			get { return _acaoCompartilharDisponivel; }
 			set { SetProperty(ref _acaoCompartilharDisponivel, value); }
@@ -627,7 +627,7 @@ namespace Radio.App.ViewModels
 				// playback state says audio is playing.
 				case MediaPlayerState.Buffering:
 					ProgressoBufferVisivel = true;
-					AcaoCompatilharDisponivel = false;
+					AcaoCompartilharDisponivel = false;
 					AcaoComprarDisponivel = false;
 					AcaoVotarDisponivel = false;
 					AcaoPararPlayerDisponivel = true;
@@ -636,7 +636,7 @@ namespace Radio.App.ViewModels
 					break;
 				case MediaPlayerState.Parado:
 					ProgressoBufferVisivel = false;
-					AcaoCompatilharDisponivel = false;
+					AcaoCompartilharDisponivel = false;
 					AcaoComprarDisponivel = false;
 					AcaoVotarDisponivel = false;
 					AcaoIniciarPlayerDisponivel = true;
@@ -648,7 +648,7 @@ namespace Radio.App.ViewModels
 					ProgressoBufferVisivel = false;
 					AcaoIniciarPlayerDisponivel = false;
 					AcaoPararPlayerDisponivel = true;
-					AcaoCompatilharDisponivel = true;
+					AcaoCompartilharDisponivel = true;
                     AcaoVotarDisponivel = VotacaoEstaDisponivel();                    
 					break;
 			}

@@ -167,7 +167,7 @@ namespace Radio.App.Droid.Views
 
             // Unavailable actions are only dimmed to 0.35 alpha. This sets no enabled state.
             AcaoAvaliarButton.Alpha = (ViewModel.AcaoVotarDisponivel ? 1f : 0.35f);
-            AcaoCompartilharButton.Alpha = (ViewModel.AcaoCompatilharDisponivel ? 1f : 0.35f);
+            AcaoCompartilharButton.Alpha = (ViewModel.AcaoCompartilharDisponivel ? 1f : 0.35f);
 
             // Tela
             AcaoCompartilharButton.Click += AcaoCompartilharButton_Click;
@@ -615,7 +615,7 @@ namespace Radio.App.Droid.Views
 
                 try
                 {
-                    var sucesso = await facebookService.CompartilharASync(string.Format("CURTINDO {1} - {2} #{0} #DROID{0}", infoRadio.Detalhe.Nome, ViewModel.NoAr.Musica.Titulo, ViewModel.NoAr.Musica.Artista));
+                    var sucesso = await facebookService.CompartilharAsync(string.Format("CURTINDO {1} - {2} #{0} #DROID{0}", infoRadio.Detalhe.Nome, ViewModel.NoAr.Musica.Titulo, ViewModel.NoAr.Musica.Artista));
                     if (sucesso)
                     {
                         ViewModel.ExibirPainelTemporario("Compartilhado com sucesso.", "Ok", "", 3);
@@ -728,9 +728,9 @@ namespace Radio.App.Droid.Views
                     fadeAnimator.Start();
                 }
             }
-            else if (e.PropertyName.Equals<MainViewModel>(m => m.AcaoCompatilharDisponivel))
+            else if (e.PropertyName.Equals<MainViewModel>(m => m.AcaoCompartilharDisponivel))
             {
-                AcaoCompartilharButton.Alpha = (ViewModel.AcaoCompatilharDisponivel ? 1f : 0.35f);
+                AcaoCompartilharButton.Alpha = (ViewModel.AcaoCompartilharDisponivel ? 1f : 0.35f);
             }
             else if (e.PropertyName.Equals<MainViewModel>(m => m.AcaoVotarDisponivel))
             {

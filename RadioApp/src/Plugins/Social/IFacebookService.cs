@@ -5,7 +5,7 @@ namespace Radio.App.Plugins.Social
 {
     public interface IFacebookService
     {
-        void IniciarAutenticao();
+        void IniciarAutenticacao();
 
         /// <summary>
         /// Converts the authentication callback into a token.
@@ -14,12 +14,12 @@ namespace Radio.App.Plugins.Social
 
         Task<Perfil> ObterPerfilAsync(string token);
 
-        Task<bool> CompartilharASync(string texto);
+        Task<bool> CompartilharAsync(string texto);
 
         /// <summary>
         /// This overload takes an object for a platform view controller.
         /// </summary>
-        void IniciarAutenticao(object uivc);
+        void IniciarAutenticacao(object uivc);
     }
 
     public enum StatusAutenticacao

@@ -25,7 +25,7 @@ namespace Radio.App.Droid.Plugins.Social
         internal static string AuthToken { get; set; }
         internal static Perfil Perfil { get; set; }
 
-        public void IniciarAutenticao()
+        public void IniciarAutenticacao()
         {
             // The login activity receives the app id and permission list as extras. NewTask is
             // needed because it is started from the application context.
@@ -36,7 +36,7 @@ namespace Radio.App.Droid.Plugins.Social
             Application.Context.StartActivity(it);
         }
 
-        public void IniciarAutenticao(object uiVC)
+        public void IniciarAutenticacao(object uiVC)
         {
         }
 
@@ -50,7 +50,7 @@ namespace Radio.App.Droid.Plugins.Social
             return Perfil;
         }
 
-        public async Task<bool> CompartilharASync(string texto)
+        public async Task<bool> CompartilharAsync(string texto)
         {
             // With no stored token, the user is asked to log in again and nothing is posted.
             if (string.IsNullOrEmpty(FacebookService.AuthToken))
