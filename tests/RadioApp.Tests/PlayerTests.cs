@@ -150,7 +150,7 @@ namespace Radio.App.Tests
 
                 foreach (var (avaliar, compartilhar, convite) in new[]
                 {
-                    (7, 9, (string)null),
+                    (7, 9, null),
                     (8, 10, "Curtindo essa música? Clique no 'coração' e deixe sua avaliação."),
                     (7, 10, "Que tal compartilhar com os amigos?"),
                 })
