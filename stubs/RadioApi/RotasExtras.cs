@@ -35,6 +35,12 @@ namespace RadioApi
         public bool Transmitindo { get; set; } = true;
 
         /// <summary>
+        /// For tests: true while the stream's answer is held back, as a slow stream's; it answers
+        /// once this is false again.
+        /// </summary>
+        public bool SegurandoStream { get; set; }
+
+        /// <summary>
         /// How many times the stream was asked for.
         /// </summary>
         public int PedidosStream;
@@ -54,6 +60,10 @@ namespace RadioApi
             _app.MapGet("/aovivo/stream", async (HttpContext ctx) =>
             {
                 Interlocked.Increment(ref PedidosStream);
+                while (SegurandoStream && !ctx.RequestAborted.IsCancellationRequested && !parando.IsCancellationRequested)
+                {
+                    await Task.Delay(100);
+                }
                 if (!Transmitindo)
                 {
                     ctx.Response.StatusCode = 503;

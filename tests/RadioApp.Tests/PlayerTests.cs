@@ -237,12 +237,13 @@ namespace Radio.App.Tests
         }
 
         /// <summary>
-        /// Stopped, back closes the player, so the app's icon starts the app again; playing, it
-        /// goes to the home screen and the radio goes on.
+        /// Stopped, back closes the player, so the app's icon starts the app again; playing or
+        /// loading, it goes to the home screen and the radio goes on.
         /// </summary>
         [Fact]
         public void VoltarParadoFechaOPlayerETocandoSegueTocando()
         {
+            var servidor = Servidor.Iniciar();
             using (var telefone = new Telefone())
             {
                 telefone.Fazer("log");
@@ -253,6 +254,22 @@ namespace Radio.App.Tests
                 var tela = telefone.Fazer("back");
                 Assert.StartsWith("== tela inicial do telefone", tela);
                 Assert.Contains("-- som:", tela);
+
+                // Loading, with the stream held back: the radio plays once the stream answers.
+                telefone.Fazer("open", "tap pararButton");
+                servidor.SegurandoStream = true;
+                try
+                {
+                    Assert.Contains("Button pararButton \"Parar\"", telefone.Fazer("tap iniciarButton"));
+                    tela = telefone.Fazer("back");
+                    Assert.StartsWith("== tela inicial do telefone", tela);
+                    Assert.DoesNotContain("-- som:", tela);
+                }
+                finally
+                {
+                    servidor.SegurandoStream = false;
+                }
+                Assert.Contains("-- som:", telefone.EsperarAte("-- som:"));
             }
         }
 

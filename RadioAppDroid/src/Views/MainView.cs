@@ -81,12 +81,13 @@ namespace Radio.App.Droid.Views
         #region ==================================================[     NAVEGAÇÃO     ]==================================================
 
         /// <summary>
-        /// While not playing, back behaves normally. While playing the home screen is brought
-        /// forward and this activity stays alive, so OnDestroy does not release the player.
+        /// While neither playing nor loading, back behaves normally. While playing or loading the
+        /// home screen is brought forward and this activity stays alive, so OnDestroy does not
+        /// release the player.
         /// </summary>
         public override void OnBackPressed()
         {
-            if (ViewModel.PlayerState != MediaPlayerState.Tocando)
+            if (ViewModel.PlayerState != MediaPlayerState.Tocando && ViewModel.PlayerState != MediaPlayerState.Buffering)
             {
                 base.OnBackPressed();
             }
